@@ -1,0 +1,37 @@
+#pragma warning disable 1591
+
+namespace JalsaLor.Maui {
+    public partial class Resource {
+        
+        public partial class Styleable {
+            
+            private Styleable() {
+                
+            }
+        }
+        
+        public partial class Xml {
+            
+            // aapt resource value: 0x7f130000
+            public const int data_extraction_rules = 2131951616;
+
+            // aapt resource value: 0x7f130001
+            public const int image_share_filepaths = 2131951617;
+
+            // aapt resource value: 0x7f130002
+            public const int microsoft_maui_essentials_fileprovider_file_paths = 2131951618;
+
+            // aapt resource value: 0x7f130003
+            public const int network_security_config = 2131951619;
+            
+            static Xml() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Xml() {
+                
+            }
+        }
+    }
+}
+#pragma warning restore 1591
