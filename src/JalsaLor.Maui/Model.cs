@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Storage;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Maui.Storage;
 using OneSignalSDK.DotNet;
@@ -6,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 
 using JalsaLor.Common;
-using JalsaLor.Maui.Common;
 using JalsaLor.Models;
 using JalsaLor.Maui.Helpers;
 using FileSystem = Microsoft.Maui.Storage.FileSystem;

@@ -1,7 +1,6 @@
 using System.Text.Json;
 
 using JalsaLor.Common;
-using JalsaLor.Maui.Common;
 using JalsaLor.Models;
 using JalsaLor.Maui.Resources.Translations;
 using FileSystem = Microsoft.Maui.Storage.FileSystem;

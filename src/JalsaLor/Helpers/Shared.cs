@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.Json;
 
 using JalsaLor.Common;
-using JalsaLor.Maui.Common;
 using JalsaLor.Models;
 using JalsaLor.Maui.ViewModel;
 using JalsaLor.Maui.Services;

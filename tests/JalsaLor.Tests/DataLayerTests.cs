@@ -1,0 +1,143 @@
+using JalsaLor.Maui.Model;
+using JalsaLor.Maui.Resources.Translations;
+using JalsaLor.Maui.Services;
+using JalsaLor.Maui.ViewModel;
+using JalsaLor.Models;
+using Xunit;
+using static JalsaLor.Common.Constants;
+
+namespace JalsaLor.Tests
+{
+    [Collection("Server")]
+    public class DataLayerTests
+    {
+        private readonly ServerFixture _server;
+
+        public DataLayerTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        private static async Task SendAs(Info info, int groId, string text)
+        {
+            Message message = await Info.NewMessage(info);
+            message.MesGroId = groId;
+            message.MesFlag = string.Empty;
+            message.MesSentTime = DateTime.UtcNow;
+            message.MesMemId = info.MyMemberData.MyMember.MemId;
+            message.MesText = text;
+            Assert.True(await message.Insert(), message.ErrorMessage);
+        }
+
+        [Fact]
+        public async Task InfoGetFromStoredSecretsLoadsMemberUnitGroupsAndSubscribes()
+        {
+            Info alice = await _server.SignedIn(2, "token-alice");
+
+            Assert.Equal("Alice", alice.MyMemberData.MyMember.MemFirst);
+            Assert.Equal("Troop 42", alice.MyMemberData.MyUnit.UniName);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, alice.MyMemberData.MySubscribeGroups.Keys.Order());
+            Assert.Equal("Patrol Leaders", alice.MyMemberData.MySubscribeGroups[4]);
+
+            string arrived = null;
+            alice.FileArrivedRoutine = (file, dict) => arrived = file;
+            Info bob = await _server.SignedIn(3, "token-bob");
+            await SendAs(bob, 4, "Meeting moved to 7pm");
+
+            await ServerFixture.WaitFor(() => arrived != null);
+            Assert.StartsWith(ChatsViewModel.GetGroupFolder("4"), arrived);
+            Assert.Contains("Meeting moved to 7pm", File.ReadAllText(arrived));
+        }
+
+        [Fact]
+        public async Task ChatsListTheMembersGroupsWithTheirLastMessage()
+        {
+            Info carol = await _server.SignedIn(6, "token-carol");
+            string arrived = null;
+            carol.FileArrivedRoutine = (file, dict) => arrived = file;
+            Info alice = await _server.SignedIn(2, "token-alice");
+            await SendAs(alice, 3, "Bring a flashlight");
+            await ServerFixture.WaitFor(() => arrived != null);
+
+            var viewModel = new ChatsViewModel(new JalsaLorService(carol), carol);
+            await viewModel.GetChatsAsync();
+
+            Assert.Equal(new[] { "Moderators", "Spring Campout", "Troop 42" }, viewModel.Chats.Select(c => c.ChaName));
+            Chat campout = viewModel.Chats.Single(c => c.ChaGroId == 3);
+            Assert.True(campout.ChaHasMessage);
+            Assert.Equal("Bring a flashlight", campout.ChaLastMessagetext);
+            Assert.Equal("Alice Parker", campout.ChaLastMessageUser);
+            Assert.True(campout.ChaDiskOutOfSynch);
+        }
+
+        [Fact]
+        public async Task BaseModelRoundTripKeepsDatesAfterNoonAndDecimals()
+        {
+            Info alice = await _server.SignedIn(2, "token-alice");
+            UnitEvent unitEvent = await Info.NewUnitEvent(alice);
+            unitEvent.EveUniId = 1;
+            unitEvent.EveTitle = "Canoe trip";
+            unitEvent.EveWhenDateTime = new DateTime(2027, 6, 5, 13, 45, 0);
+            unitEvent.EveEndDateTime = new DateTime(2027, 6, 5, 0, 30, 0);
+            unitEvent.EveCutoffDateTime = new DateTime(2027, 6, 1, 12, 0, 0);
+            unitEvent.EveCost = 12.75m;
+            Assert.True(await unitEvent.Insert(), unitEvent.ErrorMessage);
+            Assert.True(unitEvent.EveId > 3);
+            Assert.Equal(2, unitEvent.EveLastUpdateUser);
+
+            UnitEvent fetched = await Info.NewUnitEvent(alice);
+            fetched.EveId = unitEvent.EveId;
+            Assert.True(await fetched.Fetch(), fetched.ErrorMessage);
+            Assert.Equal(new DateTime(2027, 6, 5, 13, 45, 0), fetched.EveWhenDateTime);
+            Assert.Equal(new DateTime(2027, 6, 5, 0, 30, 0), fetched.EveEndDateTime);
+            Assert.Equal(new DateTime(2027, 6, 1, 12, 0, 0), fetched.EveCutoffDateTime);
+            Assert.Null(fetched.EveReminderDateTime1);
+            Assert.Equal(12.75m, fetched.EveCost);
+
+            fetched.EveTitle = "Canoe and kayak trip";
+            Assert.True(await fetched.Update(), fetched.ErrorMessage);
+            UnitEvent query = await Info.NewUnitEvent(alice);
+            query.EveUniId = 1;
+            Assert.True(await query.Query("EveUniId"), query.ErrorMessage);
+            Assert.Contains(query.QueryList.Cast<UnitEvent>(), e => e.EveId == unitEvent.EveId && e.EveTitle == "Canoe and kayak trip");
+
+            Member members = await Info.NewMember(alice);
+            Assert.True(await members.Join(QueryJoins.Parents, 4), members.ErrorMessage);
+            Assert.Equal(new[] { "Alice", "Bob" }, members.QueryList.Cast<Member>().Select(m => m.MemFirst).Order());
+
+            Assert.True(await fetched.Delete(), fetched.ErrorMessage);
+            Assert.False(await fetched.Fetch());
+            Assert.Equal("Request failed: UnitEvent not found", fetched.ErrorMessage);
+        }
+
+        [Fact]
+        public async Task ProfanityFilterRules()
+        {
+            Assert.Equal(string.Empty, ProfanityFilter.CheckMessage(null));
+            Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("Hello, see you at the campout"));
+            Assert.Equal("damn", ProfanityFilter.CheckMessage("Damn, it rained"));
+            Assert.Equal("butt", ProfanityFilter.CheckMessage("a pain in the butt"));
+            Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("the buttons are blue"));
+            Assert.Equal("hell", ProfanityFilter.CheckMessage("what the hellfire"));
+            Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("Dick Smith drives"));
+            Assert.Equal("dick", ProfanityFilter.CheckMessage("don't be a dick"));
+            Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("the bastard file is damaged"));
+            Assert.Equal("bastard", ProfanityFilter.CheckMessage("you bastard"));
+            await Task.CompletedTask;
+        }
+
+        [Fact]
+        public async Task AYouthSeesAnAdultAsTitleAndLastName()
+        {
+            Info penny = await _server.SignedIn(4, "token-penny");
+            var service = new JalsaLorService(penny);
+
+            Assert.Equal("Mrs. Parker", await service.GetMemberName(2));
+            Assert.Equal("Pete Parker", await service.GetMemberName(5));
+            Assert.Equal(AppResources.Reminder, await service.GetMemberName(1));
+
+            Info alice = await _server.SignedIn(2, "token-alice");
+            Assert.Equal("Bob Parker", await new JalsaLorService(alice).GetMemberName(3));
+        }
+    }
+}
