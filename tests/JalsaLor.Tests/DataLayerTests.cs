@@ -101,6 +101,13 @@ namespace JalsaLor.Tests
             Assert.True(await query.Query("EveUniId"), query.ErrorMessage);
             Assert.Contains(query.QueryList.Cast<UnitEvent>(), e => e.EveId == unitEvent.EveId && e.EveTitle == "Canoe and kayak trip");
 
+            Group group = await Info.NewGroup(alice);
+            group.GroUniId = 1;
+            group.GroName = "Canoe crew";
+            Assert.True(await group.Insert(), group.ErrorMessage);
+            Assert.Null(group.GroEveId);
+            Assert.True(group.GroId > 4);
+
             Member members = await Info.NewMember(alice);
             Assert.True(await members.Join(QueryJoins.Parents, 4), members.ErrorMessage);
             Assert.Equal(new[] { "Alice", "Bob" }, members.QueryList.Cast<Member>().Select(m => m.MemFirst).Order());

@@ -231,7 +231,7 @@ namespace JalsaLor.Models
 
                         if (propertyInfo != null)
                         {
-                            object data = ConvertExact(val, propertyInfo.PropertyType);
+                            object data = val == "∅" ? null : ConvertExact(val, Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType);
 
                             propertyInfo.SetValue(this, data, null);
                         }
