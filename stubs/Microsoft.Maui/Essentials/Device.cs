@@ -1,6 +1,7 @@
 // Stand-in for the device behind the real Microsoft.Maui.Essentials (not a MAUI part):
 // preferences and secure storage kept as files under one data folder, that folder for FileSystem,
-// always online, a WinUI desktop, a main thread that runs callbacks where they are posted.
+// always online, a WinUI desktop, a main thread that is the stand-in's UI thread; the browser and the
+// launcher only note the address (Opened), the file picker asks for a path through Dialogs.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
@@ -14,6 +15,9 @@ namespace Microsoft.Maui.Hosting
     {
         public static string DataFolder { get; private set; }
 
+        // What the app opened in the browser or the launcher, the newest last
+        public static List<Uri> Opened { get; } = new List<Uri>();
+
         // Installs the stand-ins; data lives under dataFolder (preferences.json, secure.json, AppData/, Cache/)
         public static void Install(string dataFolder)
         {
@@ -25,7 +29,10 @@ namespace Microsoft.Maui.Hosting
             Connectivity.SetCurrent(new OnlineConnectivity());
             DeviceInfo.SetCurrent(new DesktopDeviceInfo());
             AppInfo.SetCurrent(new DesktopAppInfo());
-            MainThread.SetCustomImplementation(() => true, action => action());
+            Launcher.SetDefault(new NotingLauncher());
+            Browser.SetDefault(new NotingLauncher());
+            FilePicker.SetDefault(new AskingFilePicker());
+            AppHost.UseUiThread();
         }
     }
 
@@ -180,5 +187,43 @@ namespace Microsoft.Maui.Hosting
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+    }
+
+    class NotingLauncher : ILauncher, IBrowser
+    {
+        static bool Note(Uri uri)
+        {
+            lock (DeviceStandIn.Opened)
+            {
+                DeviceStandIn.Opened.Add(uri);
+            }
+            Console.Out.WriteLine("(browser) " + uri);
+            return true;
+        }
+
+        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
+
+        public Task<bool> OpenAsync(Uri uri) => Task.FromResult(Note(uri));
+
+        public Task<bool> OpenAsync(OpenFileRequest request) => Task.FromResult(Note(new Uri(request.File.FullPath)));
+
+        public Task<bool> TryOpenAsync(Uri uri) => Task.FromResult(Note(uri));
+
+        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options) => Task.FromResult(Note(uri));
+    }
+
+    class AskingFilePicker : IFilePicker
+    {
+        public async Task<FileResult> PickAsync(PickOptions options = null)
+        {
+            string path = await Microsoft.Maui.Controls.Dialogs.Show(options?.PickerTitle ?? "Pick a file", "Type the file's path", "Cancel");
+            return string.IsNullOrWhiteSpace(path) || path == "Cancel" ? null : new FileResult(Path.GetFullPath(path));
+        }
+
+        public async Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null)
+        {
+            FileResult file = await PickAsync(options);
+            return file == null ? Array.Empty<FileResult>() : new[] { file };
+        }
     }
 }
