@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Markup;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
 using System.Diagnostics;
+using Switch = Microsoft.Maui.Controls.Switch;
 using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 namespace JalsaLor.Maui.View;

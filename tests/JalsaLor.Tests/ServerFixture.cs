@@ -21,6 +21,8 @@ namespace JalsaLor.Tests
 
         public Store Store { get; private set; }
 
+        public string Url { get; private set; }
+
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "jalsalor-tests-" + Guid.NewGuid().ToString("N"));
 
         public async Task InitializeAsync()
@@ -36,7 +38,8 @@ namespace JalsaLor.Tests
             await _app.StartAsync();
 
             DeviceStandIn.Install(DataFolder);
-            JalsaLor.Common.Common.Settings.InitSettings(url + "/Mobile/");
+            Url = url + "/Mobile/";
+            JalsaLor.Common.Common.Settings.InitSettings(Url);
         }
 
         public async Task DisposeAsync()

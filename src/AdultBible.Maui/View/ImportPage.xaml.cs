@@ -3,7 +3,7 @@ using JalsaLor.Maui.ViewModel;
 
 namespace JalsaLor.Maui.View;
 
-public partial class ImportPage
+public partial class ImportPage : ContentPage
 {
     private bool _needInitial = true;
     public ImportPage(ImportViewModel viewModel)

@@ -4,10 +4,7 @@ using JalsaLor.Models;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Model;
 using Microsoft.AspNetCore.SignalR.Client;
-using static JalsaLor.Utilities.Password;
-using CommunityToolkit.Maui.Converters;
 using System.Security.Cryptography;
-using File = JalsaLor.Models.File;
 
 namespace JalsaLor.Maui.View
 {
@@ -18,9 +15,8 @@ namespace JalsaLor.Maui.View
         bool _needInitial = true;
 
         public MemberPage(MemberViewModel viewModel, Info info)
+            : this(viewModel)
 		{
-			InitializeComponent();
-			BindingContext = viewModel;
 			_viewModel = viewModel;
             _info = info;
 

@@ -5,6 +5,7 @@ using CommunityToolkit.Maui.Markup;
 
 using CommunityToolkit.Maui.Views;
 
+using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
 
 using static Microsoft.Maui.Controls.Button;
@@ -88,7 +89,7 @@ public partial class PopupSelectMember : Popup
             {
                 Label hintLabel = new Label
                 {
-                    Text = Resources.Translations.AppResources.ClickOnTheBox,
+                    Text = AppResources.ClickOnTheBox,
                     Style = smallLabelStyle,
                     HorizontalOptions=LayoutOptions.Center
                 };
@@ -100,7 +101,7 @@ public partial class PopupSelectMember : Popup
 
             Label titleLabel = new Label
             {
-                Text = Resources.Translations.AppResources.ChooseAMmember,
+                Text = AppResources.ChooseAMmember,
                 Style = smallLabelStyle,
                 HorizontalOptions = LayoutOptions.Center
             };
@@ -113,7 +114,7 @@ public partial class PopupSelectMember : Popup
 
 			Label titleLabel2 = new Label
 			{
-				Text = Resources.Translations.AppResources.ThenClickSaveOr,
+				Text = AppResources.ThenClickSaveOr,
 				Style = smallLabelStyle,
 				HorizontalOptions = LayoutOptions.Center
             };
@@ -177,7 +178,7 @@ public partial class PopupSelectMember : Popup
         }
         catch (Exception e)
         {
-            _ = Shell.Current.DisplayAlert(Resources.Translations.AppResources.ApplicationError, e.ToString(), Resources.Translations.AppResources.OK);
+            _ = Shell.Current.DisplayAlert(AppResources.ApplicationError, e.ToString(), AppResources.OK);
         }
 
 

@@ -21,7 +21,7 @@ public partial class SettingsPage : ContentPage
     {
         try
         {
-
+            var frequency = _viewModel.SelectedMaximumFrequency;
             var pickerItems = new List<string>();
             pickerItems.Add("");
             pickerItems.Add(AppResources.OneMinute);
@@ -31,7 +31,7 @@ public partial class SettingsPage : ContentPage
             pickerItems.Add(AppResources.Daily);
             pickerItems.Add(AppResources.Weekly);
             MaximumFrequencyPickerPicker.ItemsSource = pickerItems;
-            int index = -1;
+            int index = pickerItems.IndexOf(frequency);
             MaximumFrequencyPickerPicker.SelectedIndex = index;
 
             _viewModel.LastLogin = AppResources.Never;

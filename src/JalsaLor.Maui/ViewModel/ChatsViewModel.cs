@@ -22,6 +22,9 @@ public partial class ChatsViewModel : BaseViewModel
     private readonly JalsaLorService _jalsaLorService;
     private readonly Info _info;
 
+    // the group of the chat opened last: a swipe on its page comes back here to open its neighbour
+    private int _openedGroId;
+
     public ChatsViewModel(JalsaLorService jalsaLorService, Info info)
     {
         Title = AppResources.Chats;
@@ -56,6 +59,26 @@ public partial class ChatsViewModel : BaseViewModel
             IsBusy = false;
             IsRefreshing = false;
         }
+        await OpenSwipedChat();
+    }
+
+    /// <summary>
+    /// ChatPage sets the swipe direction and goes back here: open the next chat (swiped left) or the one before (right)
+    /// </summary>
+    private async Task OpenSwipedChat()
+    {
+        short direction = _info.MyMemberData.SwipeDirection;
+        if (direction == 0)
+        {
+            return;
+        }
+        _info.MyMemberData.SwipeDirection = 0;
+        int index = Chats.ToList().FindIndex(c => c.ChaGroId == _openedGroId);
+        if (index < 0 || Chats.Count < 2)
+        {
+            return;
+        }
+        await GoToDetails(Chats[(index - direction + Chats.Count) % Chats.Count]);
     }
 
     private async Task<Chat> GetChat(int groId, string groName)
@@ -99,6 +122,7 @@ public partial class ChatsViewModel : BaseViewModel
             return;
         }
         chat.ChaDiskOutOfSynch = false;
+        _openedGroId = chat.ChaGroId;
         await Shell.Current.GoToAsync("ChatPage", true, new Dictionary<string, object>
         {
             { nameof(Chat), chat },

@@ -7,6 +7,7 @@ using JalsaLor.Maui.Services;
 using JalsaLor.Maui.ViewModel;
 using JalsaLor.Maui.Resources.Translations;
 using System.Text.RegularExpressions;
+using Group = JalsaLor.Models.Group;
 
 namespace JalsaLor.Maui.View;
 
@@ -252,13 +253,14 @@ public partial class GroupPage : ContentPage
 
     private async void DeleteAdult(object sender, EventArgs e)
     {
-        int Id = int.Parse(((ImageButton)sender).ClassId);
+        // the spacer buttons above the lists carry no member id
+        if (!int.TryParse(((ImageButton)sender).ClassId, out int Id)) { return; }
         await _viewModel.DeleteGroupAdult(Id);
 
     }
     private async void DeleteYouth(object sender, EventArgs e)
     {
-        int Id = int.Parse(((ImageButton)sender).ClassId);
+        if (!int.TryParse(((ImageButton)sender).ClassId, out int Id)) { return; }
         await _viewModel.DeleteGroupYouth(Id);
     }
     private async void OnSwiped(object sender, SwipedEventArgs e)

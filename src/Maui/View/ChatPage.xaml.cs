@@ -1178,7 +1178,7 @@ public partial class ChatPage : ContentPage
             }
 
             // back to chats page !!, refresh it!
-            _ = await _info.RefreshGroups();
+            await _info.RefreshGroups();
             await Shell.Current.Navigation.PopAsync(true); // go back to the chats page
         }
 		catch (Exception ex)

@@ -154,6 +154,21 @@ namespace JalsaLor.Maui.View
                     entry.SelectionLength = newText.Length;
                 }
             }
+
+            //shows or hides the cost block
+            if (_viewModel != null)
+            {
+                // the text typed: the binding may write it to EveCost only after this event
+                if (decimal.TryParse(e.NewTextValue, out decimal cost) && cost > 0)
+                {
+                    _viewModel.CreateGroup = false; //must change theModel.CreateGroup because the getter gets called
+                                                  //right after this call, setting this.CreateGroupCheckBox.IsChecked = false
+                                                  //after it was set = true by the getter
+                    this.CreateGroupCheckBox.IsEnabled = true;
+                }
+                else
+                    this.CreateGroupCheckBox.IsEnabled = false;
+            }
         }
 
         public void WhenDateChange(object sender, EventArgs e)
@@ -198,7 +213,7 @@ namespace JalsaLor.Maui.View
 
         private void OnCutoffChanged(object sender, CheckedChangedEventArgs e)
         {
-            if (_viewModel == null)
+            if (_viewModel == null || !e.Value)     // the radio button unchecked by the other's check
                 return;
             var radioButton = sender as RadioButton;
             _viewModel.Cutoff = radioButton.ContentAsString();
@@ -219,6 +234,8 @@ namespace JalsaLor.Maui.View
 
         private void OnRadioButtonChanged(object sender, CheckedChangedEventArgs e)
         {
+            if (_viewModel == null || !e.Value)     // the radio button unchecked by the other's check
+                return;
             var radioButton = sender as RadioButton;
             _viewModel.Reminders = radioButton.ContentAsString();
 

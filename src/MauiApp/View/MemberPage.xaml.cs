@@ -1,3 +1,4 @@
+using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.ViewModel;
 
 namespace JalsaLor.Maui.View;
@@ -91,6 +92,103 @@ public partial class MemberPage : ContentPage
         lastUpdateUserButton.SetBinding(Button.CommandProperty, "ShowLastUpdateUserCommand");
         lastUpdateUserButton.SetBinding(IsEnabledProperty, "IsNotBusy");
         lastUpdateUserButton.SetBinding(Button.CommandParameterProperty, "CurrentMember.MemLastUpdateUser");
+        lastUpdateUserButton.Text = AppResources.UpdatedBy;
+
+        // What may be changed: the member's information where the page's code lets edit (CanEdit),
+        // the chat master's flags by chat masters only; adult or youth is asked for a new member only
+        foreach (Microsoft.Maui.Controls.View input in new Microsoft.Maui.Controls.View[]
+                 {
+                     firstEntry, lastEntry, phoneEntry, genderPicker, positionEntry, patrolEntry, titleEntry, emailEntry,
+                     birthDatePicker, gradePicker, copyInParentsCheckBox, addressEntry, cityEntry, stateEntry, zipEntry
+                 })
+        {
+            input.SetBinding(IsEnabledProperty, "CanEdit");
+        }
+        chatmasterCheckBox.SetBinding(IsEnabledProperty, "IsCM");
+        readOnlyCheckBox.SetBinding(IsEnabledProperty, "IsCM");
+        onModerationCheckBox.SetBinding(IsEnabledProperty, "IsCM");
+        onModerationCheckBox.IsVisible = false; // chat masters see it
+        adultCheckBox.IsEnabled = false;
+
+        // the family: parents or children, shown by the picker, each row from the XAML's template
+        familyTypePicker.ItemsSource = new List<string> { AppResources.Parents, AppResources.Children };
+        familyTypePicker.IsEnabled = false;
+        addFamilyButton.Text = AppResources.AddFamilyLink;
+        familyList.ItemTemplate = (DataTemplate)Resources["FamilyMemberTemplate"];
+        familyRefresh.SetBinding(RefreshView.IsRefreshingProperty, "IsRefreshing");
+
+        // the named views that the page's code shows, hides and locks
+        PhoneNumber = phoneEntry;
+        GenderPicker = genderPicker;
+        Position = positionEntry;
+        Patrol = patrolEntry;
+        BirthDay = birthDatePicker;
+        GradePicker = gradePicker;
+        AdultCheckBox = adultCheckBox;
+        ChatmasterCheckbox = chatmasterCheckBox;
+        CopyInParents = copyInParentsCheckBox;
+        OnModeration = onModerationCheckBox;
+        AddFamilyButton = addFamilyButton;
+
+        // adults: title and contact, which a youth does not see of an adult; youth: grade and birthday
+        PreventYouthInitiatedContact = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.PreventYouthInitiatedContact),
+                new CheckBox { IsEnabled = false } // the member has no such field yet
+            }
+        };
+        AdultLeft = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.Title),
+                    titleEntry,
+                PreventYouthInitiatedContact
+            }
+        };
+        AdultRight = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.Email),
+                    emailEntry,
+                Caption(AppResources.Address),
+                    addressEntry,
+                Caption(AppResources.City),
+                    cityEntry,
+                Caption(AppResources.State),
+                    stateEntry,
+                Caption(AppResources.Zip),
+                    zipEntry,
+            }
+        };
+        YouthLeft = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.Grade),
+                    gradePicker,
+            }
+        };
+        YouthRight = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.Birthday),
+                    birthDatePicker,
+            }
+        };
+        LastUpdated = new VerticalStackLayout
+        {
+            Children =
+            {
+                Caption(AppResources.LastUpdated),
+                    lastUpdateTimeLabel,
+                    lastUpdateUserButton
+            }
+        };
 
         return new ScrollView
         {
@@ -98,32 +196,56 @@ public partial class MemberPage : ContentPage
             {
                 Children =
                 {
+                    Caption(AppResources.FirstName),
                     firstEntry,
+                    Caption(AppResources.LastName),
                     lastEntry,
+                    Caption(AppResources.CellPhone),
                     phoneEntry,
+                    Caption(AppResources.Gender),
                     genderPicker,
+                    Caption(AppResources.Position),
                     positionEntry,
+                    Caption(AppResources.Patrol, patrolEntry),
                     patrolEntry,
-                    titleEntry,
-                    emailEntry,
-                    birthDatePicker,
-                    gradePicker,
+                    AdultLeft,
+                    AdultRight,
+                    YouthLeft,
+                    YouthRight,
+                    Caption(AppResources.Adult),
                     adultCheckBox,
+                    Caption(AppResources.ChatMaster, chatmasterCheckBox),
                     chatmasterCheckBox,
+                    Caption(AppResources.CopyInParents, copyInParentsCheckBox),
                     copyInParentsCheckBox,
+                    Caption(AppResources.ReadOnly),
                     readOnlyCheckBox,
+                    Caption(AppResources.OnModeration, onModerationCheckBox),
                     onModerationCheckBox,
                     familyTypePicker,
                     addFamilyButton,
                     familyRefresh,
-                    addressEntry,
-                    cityEntry,
-                    stateEntry,
-                    zipEntry,
-                    lastUpdateTimeLabel,
-                    lastUpdateUserButton
+                    LastUpdated
                 }
             }
         };
 	}
+
+    /// <summary>
+    /// The caption of an entry, picker or check box; shown with it where the page's code shows and hides it
+    /// </summary>
+    private Label Caption(string text, VisualElement shownWith = null)
+    {
+        var caption = new Label { Text = text };
+        if (Resources.TryGetValue("SmallLabelBold", out object style)
+            || (Application.Current != null && Application.Current.Resources.TryGetValue("SmallLabelBold", out style)))
+        {
+            caption.Style = (Style)style;
+        }
+        if (shownWith != null)
+        {
+            caption.SetBinding(IsVisibleProperty, new Binding(nameof(IsVisible), source: shownWith));
+        }
+        return caption;
+    }
 }

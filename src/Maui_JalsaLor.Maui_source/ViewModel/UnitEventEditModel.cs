@@ -125,10 +125,11 @@ public partial class UnitEventEditModel : BaseViewModel
         {
             UnitEvent.EveUniId = MyInfo!.MyMemberData.MyUnit.UniId;
 
-            UnitEvent.EveTitle = UnitEvent.EveTitle.Trim();
-            UnitEvent.EveWhere = UnitEvent.EveWhere.Trim();
-            UnitEvent.EveMeetAt = UnitEvent.EveMeetAt.Trim();
-            UnitEvent.EveDescription = UnitEvent.EveDescription.Trim();
+            // a field left blank comes back from the server as null
+            UnitEvent.EveTitle = UnitEvent.EveTitle?.Trim() ?? string.Empty;
+            UnitEvent.EveWhere = UnitEvent.EveWhere?.Trim() ?? string.Empty;
+            UnitEvent.EveMeetAt = UnitEvent.EveMeetAt?.Trim() ?? string.Empty;
+            UnitEvent.EveDescription = UnitEvent.EveDescription?.Trim() ?? string.Empty;
 
             // Concatenate the date and time picker results together to get the date and time
             UnitEvent.EveWhenDateTime = ModelWhenDate.Date.AddHours(ModelWhenTime.Hours).AddMinutes(ModelWhenTime.Minutes);
@@ -400,7 +401,10 @@ public partial class UnitEventEditModel : BaseViewModel
             // this existing event
 
             await Shell.Current.Navigation.PopAsync(true);
-            await Shell.Current.Navigation.PopAsync(true);
+            if (UnitEvent.EveId > 0)    // as in SaveEventEdit: a new event came from the calendar, so one pop
+            {
+                await Shell.Current.Navigation.PopAsync(true);
+            }
     }
 
 

@@ -7,15 +7,23 @@ using JalsaLor.Maui.ViewModel;
 namespace JalsaLor.Maui.View;
 public partial class MemberPage : ContentPage
 {
-	public MemberPage()
-	{
-		InitializeComponent();
-        BindingContext = new MemberViewModel(Shell.Current.CurrentItem.CurrentItem.BindingContext as Member);
-    }
-
-    protected override void OnAppearing()
-    {
-        ((MemberViewModel)BindingContext).CrankItUp();
-        base.OnAppearing();
-    }
+    // The named views that the page's code shows, hides and locks. The toolbar items come from the XAML;
+    // these are made by BuildContent (MauiApp/View/MemberPage.xaml.cs), which lays the page out.
+    Entry PhoneNumber;
+    Picker GenderPicker;
+    Entry Position;
+    Entry Patrol;
+    DatePicker BirthDay;
+    Picker GradePicker;
+    CheckBox AdultCheckBox;
+    CheckBox ChatmasterCheckbox;
+    CheckBox CopyInParents;
+    CheckBox OnModeration;
+    Button AddFamilyButton;
+    VerticalStackLayout AdultLeft;
+    VerticalStackLayout AdultRight;
+    VerticalStackLayout PreventYouthInitiatedContact;
+    VerticalStackLayout YouthLeft;
+    VerticalStackLayout YouthRight;
+    VerticalStackLayout LastUpdated;
 }

@@ -8,6 +8,23 @@ namespace JalsaLor.Maui.View
 {
 	public partial class GroupPage : ContentPage
 	{
+		private ToolbarItem ToolBarSaveItem;
+		private ToolbarItem ToolBarDeleteItem;
+		private ToolbarItem ToolBarAuditItem;
+		private Grid Grid;
+		private Entry GroupNameEntry;
+		private Label GroupNameLabel;
+		private RadioButton Adults;
+		private RadioButton Youth;
+		private RadioButton Both;
+		private ImageButton AddYouthButton;
+		private Image PencilOffYouth;
+		private ListView YouthList;
+		private ImageButton AddAdultButton;
+		private Image PencilOffAdults;
+		private ListView AdultsList;
+		private VerticalStackLayout LastUpdated;
+
 		[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(ToolBarSaveItem))]
 		[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(ToolBarDeleteItem))]
 		[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(ToolBarAuditItem))]

@@ -3,13 +3,12 @@ using CommunityToolkit.Maui.Views;
 using JalsaLor.Maui.Helpers;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
-using JalsaLor.Maui.View.Popup;
 using JalsaLor.Maui.ViewModel;
 using JalsaLor.Models;
 
 namespace JalsaLor.Maui.View;
 
-public partial class MembersPage
+public partial class MembersPage : ContentPage
 {
     Model.Info _info;
     public MembersPage(
