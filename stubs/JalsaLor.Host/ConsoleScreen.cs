@@ -28,13 +28,20 @@ namespace JalsaLor.Host
             _out = output;
         }
 
-        // Dialogs.Answerer: the alert waits for the next typed line
+        // Dialogs.Answerer: the alert shows at once and waits for the next typed line
         public Task<string> Ask(Alert alert)
         {
             lock (_lock)
             {
                 _alert = alert;
                 _answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+                _out.WriteLine();
+                _out.WriteLine("ALERT " + alert.Title + ": " + alert.Message);
+                for (int i = 0; i < alert.Buttons.Length; i++)
+                {
+                    _out.WriteLine($"  [{i + 1}] {alert.Buttons[i]}");
+                }
+                _out.Write("> ");
                 return _answer.Task;
             }
         }
@@ -45,11 +52,11 @@ namespace JalsaLor.Host
             while (true)
             {
                 Settle();
-                if (!ShowAlert())
+                if (_alert == null)
                 {
                     AppHost.Invoke(Show);
+                    _out.Write("> ");
                 }
-                _out.Write("> ");
                 string line = _in.ReadLine();
                 if (line == null || line.Trim() == "quit")
                 {
@@ -78,21 +85,6 @@ namespace JalsaLor.Host
                 quiet = AppHost.WaitForIdle(TimeSpan.FromSeconds(10)) ? quiet + 1 : 0;
                 Thread.Sleep(100);
             }
-        }
-
-        private bool ShowAlert()
-        {
-            Alert alert = _alert;
-            if (alert == null)
-            {
-                return false;
-            }
-            _out.WriteLine("ALERT " + alert.Title + ": " + alert.Message);
-            for (int i = 0; i < alert.Buttons.Length; i++)
-            {
-                _out.WriteLine($"  [{i + 1}] {alert.Buttons[i]}");
-            }
-            return true;
         }
 
         private bool Answer(string line)
