@@ -57,7 +57,8 @@ namespace CommunityToolkit.Maui.Behaviors
 
         private void OnEvent(object sender, object eventArgs)
         {
-            object parameter = CommandParameter ?? eventArgs;
+            // as the toolkit's: the event args go to the command only through an EventArgsConverter (none here)
+            object parameter = CommandParameter;
             if (Command?.CanExecute(parameter) == true)
             {
                 Command.Execute(parameter);

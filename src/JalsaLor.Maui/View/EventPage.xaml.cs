@@ -85,7 +85,7 @@ public partial class EventPage : ContentPage
             }
             else
             {
-                RsvpForPicker.SelectedIndex = 0;
+                RsvpForPicker.SelectedIndex = _viewModel.MemName.FindIndex(m => m.MemId == _viewModel.RsvpMemId);
             }
 
             _goingList.Add("");

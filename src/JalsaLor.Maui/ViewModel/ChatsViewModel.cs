@@ -99,7 +99,16 @@ public partial class ChatsViewModel : BaseViewModel
         // the newest message that is not deleted or purged; file names sort by date
         foreach (string file in Directory.GetFiles(groupFolder, "*.txt").Where(f => Path.GetFileName(f) != "ControlFile.txt").OrderDescending())
         {
-            Dictionary<string, string> messageDict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file));
+            Dictionary<string, string> messageDict;
+            try
+            {
+                messageDict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file));
+            }
+            catch
+            {
+                // an unreadable file is passed over, as the chat page does
+                continue;
+            }
             if (messageDict["F"] == Message.MesFlagDeleted || messageDict["F"] == Message.MesFlagPurge)
             {
                 continue;

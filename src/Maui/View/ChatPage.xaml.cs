@@ -588,6 +588,9 @@ public partial class ChatPage : ContentPage
                 try
                 {
                     await _semaphoreMessage.WaitAsync();
+                    // a rebuild that ran meanwhile (a message arrived) has added its own: start again
+                    Vsl.Clear();
+                    _priorMsgDate = DateTime.MinValue;
 
                     files.Sort();
 
