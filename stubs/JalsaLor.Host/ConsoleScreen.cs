@@ -13,7 +13,7 @@ namespace JalsaLor.Host
     public class ConsoleScreen
     {
         private const string Help = "commands: tap N | type N TEXT | pick N CHOICE | check N | date N YYYY-MM-DD | time N HH:MM | "
-            + "swipe left|right | refresh | back | outside | goto ROUTE | notify EVENTID | (empty line) show | help | quit";
+            + "swipe left|right | scroll top|bottom | refresh | back | outside | goto ROUTE | notify EVENTID | (empty line) show | help | quit";
 
         private readonly TextReader _in;
         private readonly TextWriter _out;
@@ -270,6 +270,9 @@ namespace JalsaLor.Host
                     break;
                 case "swipe":
                     Swipe(words[1] == "left" ? SwipeDirection.Left : SwipeDirection.Right);
+                    break;
+                case "scroll":
+                    AppHost.CurrentPage.Descendants().OfType<ScrollView>().First().SendScrolled(0, words[1] == "top" ? 0 : 100000);
                     break;
                 case "refresh":
                     AppHost.CurrentPage.Descendants().OfType<RefreshView>().First().SendRefresh();
