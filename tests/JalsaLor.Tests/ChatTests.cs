@@ -179,6 +179,26 @@ namespace JalsaLor.Tests
         }
 
         [Fact]
+        public async Task AMemberMayDeleteOnlyAnOwnMessage()
+        {
+            Info alice = await _server.SignedIn(2, "token-alice");
+            Info bob = await _server.SignedIn(3, "token-bob");
+            int groId = await StoreGroup("Own Delete", 3);
+            await Send(alice, groId, "Alice's note", DateTime.UtcNow.AddMinutes(-2));
+            await Send(bob, groId, "Bob's note", DateTime.UtcNow.AddMinutes(-1));
+            AppDriver app = await OpenChat(3, "token-bob", groId);
+
+            app.Do(() =>
+            {
+                var messages = app.View<StackLayout>("Vsl").Children.OfType<VerticalStackLayout>().ToList();
+                Assert.Equal(2, messages.Count);
+                bool Deletable(string text) => messages.Single(m => m.OfType<Label>().Last().Text == text).GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+                Assert.True(Deletable("Bob's note"));
+                Assert.False(Deletable("Alice's note"));
+            });
+        }
+
+        [Fact]
         public async Task AMemberOnModerationSendsIntoTheModeratorsGroupAndIsToldOnce()
         {
             // Ed is on moderation; his token is whatever his last sign-in gave him

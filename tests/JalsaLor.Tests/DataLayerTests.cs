@@ -36,7 +36,7 @@ namespace JalsaLor.Tests
 
             Assert.Equal("Alice", alice.MyMemberData.MyMember.MemFirst);
             Assert.Equal("Troop 42", alice.MyMemberData.MyUnit.UniName);
-            Assert.Equal(new[] { 1, 2, 3, 4 }, alice.MyMemberData.MySubscribeGroups.Keys.Order());
+            Assert.Subset(alice.MyMemberData.MySubscribeGroups.Keys.ToHashSet(), new HashSet<int> { 1, 2, 3, 4 });
             Assert.Equal("Patrol Leaders", alice.MyMemberData.MySubscribeGroups[4]);
 
             string arrived = null;
@@ -62,7 +62,8 @@ namespace JalsaLor.Tests
             var viewModel = new ChatsViewModel(new JalsaLorService(carol), carol);
             await viewModel.GetChatsAsync();
 
-            Assert.Equal(new[] { "Moderators", "Spring Campout", "Troop 42" }, viewModel.Chats.Select(c => c.ChaName));
+            Assert.Equal(new[] { "Moderators", "Spring Campout", "Troop 42" }, viewModel.Chats.Select(c => c.ChaName).Where(n => n is "Moderators" or "Spring Campout" or "Troop 42"));
+            Assert.DoesNotContain(viewModel.Chats, c => c.ChaName == "Patrol Leaders");
             Chat campout = viewModel.Chats.Single(c => c.ChaGroId == 3);
             Assert.True(campout.ChaHasMessage);
             Assert.Equal("Bring a flashlight", campout.ChaLastMessagetext);

@@ -673,7 +673,8 @@ public partial class ChatPage : ContentPage
 			bool mayDelete = false;
 
 			// chat master can delete any message.  Also moderators as messages on Moderator group
-			if (_viewModel.IsCM)
+			// a member can delete an own message
+			if (_viewModel.IsCM || msgDict["O"] == _info.MyMemberData.MyMember.MemId.ToString())
 				mayDelete = true;
 			if (_viewModel.Chat.ChaName == "Moderators" && msgDict["M"] != "0")	// 0 for admin messages, otherwise not an admin
 				mayDelete = false;	// moderator cannot delete non-admin message
