@@ -40,7 +40,7 @@ namespace JalsaLor.Tests
             Assert.Equal("Patrol Leaders", alice.MyMemberData.MySubscribeGroups[4]);
 
             string arrived = null;
-            alice.FileArrivedRoutine = (file, dict) => arrived = file;
+            alice.FileArrivedRoutine = (file, dict) => arrived = dict["T"] == "Meeting moved to 7pm" ? file : arrived;
             Info bob = await _server.SignedIn(3, "token-bob");
             await SendAs(bob, 4, "Meeting moved to 7pm");
 
@@ -54,7 +54,7 @@ namespace JalsaLor.Tests
         {
             Info carol = await _server.SignedIn(6, "token-carol");
             string arrived = null;
-            carol.FileArrivedRoutine = (file, dict) => arrived = file;
+            carol.FileArrivedRoutine = (file, dict) => arrived = dict["T"] == "Bring a flashlight" ? file : arrived;
             Info alice = await _server.SignedIn(2, "token-alice");
             await SendAs(alice, 3, "Bring a flashlight");
             await ServerFixture.WaitFor(() => arrived != null);

@@ -76,18 +76,6 @@ public partial class AboutViewModel : BaseViewModel
     /// </summary>
     private async Task Open(string title, string page)
     {
-        string address = WebSite + page;
-        try
-        {
-            if (await Browser.Default.OpenAsync(new Uri(address), BrowserLaunchMode.SystemPreferred))
-            {
-                return;
-            }
-        }
-        catch (Exception ex)
-        {
-            _jalsaLorService.LogToServer(ex.Message);
-        }
-        await Shell.Current.DisplayAlert(title, address, AppResources.OK);
+        await OpenInBrowser(_jalsaLorService, title, WebSite + page);
     }
 }

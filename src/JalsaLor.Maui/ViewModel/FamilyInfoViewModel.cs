@@ -4,7 +4,6 @@ using JalsaLor.Common;
 using JalsaLor.Maui.Model;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
-using JalsaLor.Maui.View;
 using JalsaLor.Models;
 
 namespace JalsaLor.Maui.ViewModel;
@@ -75,64 +74,18 @@ public partial class FamilyInfoViewModel : BaseViewModel
     [RelayCommand]
     private async Task GoToDetails(Member member)
     {
-        if (member == null || IsBusy)
-        {
-            return;
-        }
-        try
-        {
-            IsBusy = true;
-            Member current = await Info.NewMember(_info);
-            current.MemId = member.MemId;
-            if (!await current.Fetch())
-            {
-                await Shell.Current.DisplayAlert(AppResources.FetchError, current.ErrorMessage, AppResources.OK);
-                return;
-            }
-            await Shell.Current.GoToAsync(nameof(MemberPage), true, new Dictionary<string, object>
-            {
-                { nameof(Member), current }
-            });
-        }
-        catch (Exception ex)
-        {
-            _jalsaLorService.LogToServer(ex.Message, "GoToDetails");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, ex.ToString(), AppResources.OK);
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        await OpenMemberAsOnFile(_jalsaLorService, _info, member);
     }
 
     [RelayCommand]
     private async Task Privacy(string address)
     {
-        await Open(AppResources.Privacy, address);
+        await OpenInBrowser(_jalsaLorService, AppResources.Privacy, address);
     }
 
     [RelayCommand]
     private async Task Tap(string address)
     {
-        await Open(AppResources.TermsOfUse, address);
-    }
-
-    /// <summary>
-    /// Open the address in the browser; where no browser opens it, show it
-    /// </summary>
-    private async Task Open(string title, string address)
-    {
-        try
-        {
-            if (await Browser.Default.OpenAsync(new Uri(address), BrowserLaunchMode.SystemPreferred))
-            {
-                return;
-            }
-        }
-        catch (Exception ex)
-        {
-            _jalsaLorService.LogToServer(ex.Message, "Open");
-        }
-        await Shell.Current.DisplayAlert(title, address, AppResources.OK);
+        await OpenInBrowser(_jalsaLorService, AppResources.TermsOfUse, address);
     }
 }

@@ -229,13 +229,7 @@ public partial class GroupViewModel : BaseViewModel
                     member.MemAdult = adults;
                     member.MemReadOnly = mem.MemReadonly;
                     member.ShowDeleteOnMemberPage = CanEdit;
-                    int index = 0;
-                    while (index < members.Count &&
-                           string.Compare(members[index].MemFirst + " " + members[index].MemLast, member.MemFirst + " " + member.MemLast, StringComparison.CurrentCulture) <= 0)
-                    {
-                        index++;
-                    }
-                    members.Insert(index, member);
+                    InsertByName(members, member);
                 }
                 return;
             }
@@ -597,15 +591,6 @@ public partial class GroupViewModel : BaseViewModel
     [RelayCommand]
     private async Task ShowLastUpdateUser(int memId)
     {
-        try
-        {
-            var name = await jalsaLorService.GetMemberName(memId);
-            await Shell.Current.DisplayAlert(AppResources.LastUpdated, name, AppResources.OK);
-        }
-        catch (Exception exception)
-        {
-            jalsaLorService.LogToServer(exception.Message, "ShowLastUpdateUser");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
+        await DisplayLastUpdateUser(jalsaLorService, memId);
     }
 }

@@ -207,13 +207,7 @@ public partial class MemberViewModel : BaseViewModel
             member.MemTitle = name.MemTitle;
             member.MemAdult = name.MemAdult;
             member.ShowDeleteOnMemberPage = CanEdit;
-            int index = 0;
-            while (index < FamilyMembers.Count &&
-                   string.Compare(FamilyMembers[index].MemFirst + " " + FamilyMembers[index].MemLast, member.MemFirst + " " + member.MemLast, StringComparison.CurrentCulture) <= 0)
-            {
-                index++;
-            }
-            FamilyMembers.Insert(index, member);
+            InsertByName(FamilyMembers, member);
         }
         catch (Exception exception)
         {
@@ -509,15 +503,6 @@ public partial class MemberViewModel : BaseViewModel
     [RelayCommand]
     private async Task ShowLastUpdateUser(int memId)
     {
-        try
-        {
-            var name = await _jalsaLorService.GetMemberName(memId);
-            await Shell.Current.DisplayAlert(AppResources.LastUpdated, name, AppResources.OK);
-        }
-        catch (Exception exception)
-        {
-            _jalsaLorService.LogToServer(exception.Message, "ShowLastUpdateUser");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
+        await DisplayLastUpdateUser(_jalsaLorService, memId);
     }
 }

@@ -86,34 +86,7 @@ public partial class MembersViewModel : BaseViewModel
     [RelayCommand]
     private async Task GoToDetails(Member member)
     {
-        if (member == null || IsBusy)
-        {
-            return;
-        }
-        try
-        {
-            IsBusy = true;
-            Member current = await Info.NewMember(_info);
-            current.MemId = member.MemId;
-            if (!await current.Fetch())
-            {
-                await Shell.Current.DisplayAlert(AppResources.FetchError, current.ErrorMessage, AppResources.OK);
-                return;
-            }
-            await Shell.Current.GoToAsync(nameof(MemberPage), true, new Dictionary<string, object>
-            {
-                { nameof(Member), current }
-            });
-        }
-        catch (Exception ex)
-        {
-            _jalsaLorService.LogToServer(ex.Message, "GoToDetails");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, ex.ToString(), AppResources.OK);
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        await OpenMemberAsOnFile(_jalsaLorService, _info, member);
     }
 
     /// <summary>

@@ -191,75 +191,8 @@ public partial class UnitEventViewModel : BaseViewModel
     [RelayCommand]
     private async Task BringingPickerSelectedItemChanged(string title)
     {
-        if (InRsvpChange || title == null || UnitEvent == null || UnitEventNeed == null)
-        {
-            return;
-        }
-
-        UnitEventNeed earlier = UnitEventNeed.FirstOrDefault(n => n.UenMemId == RsvpMemId);
-        UnitEventNeed chosen = null;
-        if (!string.IsNullOrWhiteSpace(title))
-        {
-            chosen = UnitEventNeed.FirstOrDefault(n => n.UenTitle == title && n.UenMemId == RsvpMemId)
-                     ?? UnitEventNeed.FirstOrDefault(n => n.UenTitle == title && n.UenMemId == 0);
-            if (chosen == null)
-            {
-                return;
-            }
-        }
-        if (chosen == earlier)
-        {
-            return;     // the page showing what is on file
-        }
-
-        if (await RefuseIfLocked())
-        {
-            return;
-        }
-
-        try
-        {
-            IsBusy = true;
-            if (chosen != null)
-            {
-                // someone else may have signed up for it since the page opened
-                if (!await chosen.Fetch())
-                {
-                    await Shell.Current.DisplayAlert(AppResources.FetchError, chosen.ErrorMessage, AppResources.OK);
-                    return;
-                }
-                if (chosen.UenMemId != 0 && chosen.UenMemId != RsvpMemId)
-                {
-                    await Shell.Current.DisplayAlert(AppResources.Bringing, AppResources.SomeoneElseSignedUp, AppResources.OK);
-                    return;
-                }
-                chosen.UenMemId = RsvpMemId;
-                if (!await chosen.Update())
-                {
-                    chosen.UenMemId = 0;
-                    await Shell.Current.DisplayAlert(AppResources.EventError, chosen.ErrorMessage, AppResources.OK);
-                    return;
-                }
-            }
-
-            if (earlier != null)
-            {
-                earlier.UenMemId = 0;
-                if (!await earlier.Update())
-                {
-                    await Shell.Current.DisplayAlert(AppResources.EventError, earlier.ErrorMessage, AppResources.OK);
-                }
-            }
-        }
-        catch (Exception exception)
-        {
-            jalsaLorService.LogToServer(exception.Message, "BringingPickerSelectedItemChanged");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        await SignUp(UnitEventNeed, title, need => need.UenTitle, need => need.UenMemId, (need, memId) => need.UenMemId = memId,
+            AppResources.Bringing, "BringingPickerSelectedItemChanged");
     }
 
     /// <summary>
@@ -269,17 +202,35 @@ public partial class UnitEventViewModel : BaseViewModel
     [RelayCommand]
     private async Task CoveringPickerSelectedItemChanged(string title)
     {
-        if (InRsvpChange || title == null || UnitEvent == null || UnitEventShift == null)
+        await SignUp(UnitEventShift, title, shift => shift.UesTitle, shift => shift.UesMemId, (shift, memId) => shift.UesMemId = memId,
+            AppResources.Covering, "CoveringPickerSelectedItemChanged");
+    }
+
+    /// <summary>
+    /// Bringing or covering: the need or shift chosen gets the member RSVPed for, the one chosen before is freed;
+    /// the blank entry only frees it
+    /// </summary>
+    /// <param name="items">The event's needs or shifts</param>
+    /// <param name="title">The picker's entry</param>
+    /// <param name="itemTitle">A need's or shift's title</param>
+    /// <param name="itemMemId">The member bringing or covering it, 0 for no one</param>
+    /// <param name="setItemMemId">Sets the member bringing or covering it</param>
+    /// <param name="signedUpTitle">The alert's title when someone else signed up for it: Bringing or Covering</param>
+    /// <param name="caller">The command, for the log</param>
+    private async Task SignUp<T>(ObservableCollection<T> items, string title, Func<T, string> itemTitle, Func<T, int> itemMemId,
+        Action<T, int> setItemMemId, string signedUpTitle, string caller) where T : BaseModel
+    {
+        if (InRsvpChange || title == null || UnitEvent == null || items == null)
         {
             return;
         }
 
-        UnitEventShift earlier = UnitEventShift.FirstOrDefault(s => s.UesMemId == RsvpMemId);
-        UnitEventShift chosen = null;
+        T earlier = items.FirstOrDefault(i => itemMemId(i) == RsvpMemId);
+        T chosen = null;
         if (!string.IsNullOrWhiteSpace(title))
         {
-            chosen = UnitEventShift.FirstOrDefault(s => s.UesTitle == title && s.UesMemId == RsvpMemId)
-                     ?? UnitEventShift.FirstOrDefault(s => s.UesTitle == title && s.UesMemId == 0);
+            chosen = items.FirstOrDefault(i => itemTitle(i) == title && itemMemId(i) == RsvpMemId)
+                     ?? items.FirstOrDefault(i => itemTitle(i) == title && itemMemId(i) == 0);
             if (chosen == null)
             {
                 return;
@@ -306,15 +257,15 @@ public partial class UnitEventViewModel : BaseViewModel
                     await Shell.Current.DisplayAlert(AppResources.FetchError, chosen.ErrorMessage, AppResources.OK);
                     return;
                 }
-                if (chosen.UesMemId != 0 && chosen.UesMemId != RsvpMemId)
+                if (itemMemId(chosen) != 0 && itemMemId(chosen) != RsvpMemId)
                 {
-                    await Shell.Current.DisplayAlert(AppResources.Covering, AppResources.SomeoneElseSignedUp, AppResources.OK);
+                    await Shell.Current.DisplayAlert(signedUpTitle, AppResources.SomeoneElseSignedUp, AppResources.OK);
                     return;
                 }
-                chosen.UesMemId = RsvpMemId;
+                setItemMemId(chosen, RsvpMemId);
                 if (!await chosen.Update())
                 {
-                    chosen.UesMemId = 0;
+                    setItemMemId(chosen, 0);
                     await Shell.Current.DisplayAlert(AppResources.EventError, chosen.ErrorMessage, AppResources.OK);
                     return;
                 }
@@ -322,7 +273,7 @@ public partial class UnitEventViewModel : BaseViewModel
 
             if (earlier != null)
             {
-                earlier.UesMemId = 0;
+                setItemMemId(earlier, 0);
                 if (!await earlier.Update())
                 {
                     await Shell.Current.DisplayAlert(AppResources.EventError, earlier.ErrorMessage, AppResources.OK);
@@ -331,7 +282,7 @@ public partial class UnitEventViewModel : BaseViewModel
         }
         catch (Exception exception)
         {
-            jalsaLorService.LogToServer(exception.Message, "CoveringPickerSelectedItemChanged");
+            jalsaLorService.LogToServer(exception.Message, caller);
             await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
         }
         finally
@@ -346,42 +297,14 @@ public partial class UnitEventViewModel : BaseViewModel
     [RelayCommand]
     private async Task ShowRsvp(UnitEvent unitEvent)
     {
-        if (unitEvent == null)
-        {
-            return;
-        }
-        try
-        {
-            IsBusy = true;
-            List<List<string>> table = new List<List<string>>
+        await ShowEventTable(unitEvent, new List<string> { AppResources.Member, AppResources.Going },
+            async () => (await jalsaLorService.GetUnitEventParticipants(unitEvent.EveId))?.OrderBy(p => p.UepRsvpStatus).ToList(),
+            async participant => new List<string>
             {
-                new List<string> { unitEvent.EveTitle },
-                new List<string> { AppResources.Member, AppResources.Going }
-            };
-            List<UnitEventParticipant> participants = await jalsaLorService.GetUnitEventParticipants(unitEvent.EveId);
-            if (participants == null)
-            {
-                return;
-            }
-            foreach (UnitEventParticipant participant in participants.OrderBy(p => p.UepRsvpStatus))
-            {
-                table.Add(new List<string>
-                {
-                    await jalsaLorService.GetMemberName(participant.UepMemId),
-                    RsvpText(participant.UepRsvpStatusValue)
-                });
-            }
-            await Shell.Current.CurrentPage.ShowPopupAsync(new PopupPage(table));
-        }
-        catch (Exception exception)
-        {
-            jalsaLorService.LogToServer(exception.Message, "ShowRsvp");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+                await jalsaLorService.GetMemberName(participant.UepMemId),
+                RsvpText(participant.UepRsvpStatusValue)
+            },
+            "ShowRsvp");
     }
 
     private static string RsvpText(UnitEventParticipant.RsvpStatus status)
@@ -405,42 +328,10 @@ public partial class UnitEventViewModel : BaseViewModel
     [RelayCommand]
     private async Task ShowBring(UnitEvent unitEvent)
     {
-        if (unitEvent == null)
-        {
-            return;
-        }
-        try
-        {
-            IsBusy = true;
-            List<List<string>> table = new List<List<string>>
-            {
-                new List<string> { unitEvent.EveTitle },
-                new List<string> { AppResources.Bringing, AppResources.Member }
-            };
-            List<UnitEventNeed> needs = await jalsaLorService.GetUnitEventNeeds(unitEvent.EveId);
-            if (needs == null)
-            {
-                return;
-            }
-            foreach (UnitEventNeed need in needs)
-            {
-                table.Add(new List<string>
-                {
-                    need.UenTitle,
-                    need.UenMemId > 0 ? await jalsaLorService.GetMemberName(need.UenMemId) : string.Empty
-                });
-            }
-            await Shell.Current.CurrentPage.ShowPopupAsync(new PopupPage(table));
-        }
-        catch (Exception exception)
-        {
-            jalsaLorService.LogToServer(exception.Message, "ShowBring");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        await ShowEventTable(unitEvent, new List<string> { AppResources.Bringing, AppResources.Member },
+            () => jalsaLorService.GetUnitEventNeeds(unitEvent.EveId),
+            need => SignUpRow(need.UenTitle, need.UenMemId),
+            "ShowBring");
     }
 
     /// <summary>
@@ -448,6 +339,35 @@ public partial class UnitEventViewModel : BaseViewModel
     /// </summary>
     [RelayCommand]
     private async Task ShowCovering(UnitEvent unitEvent)
+    {
+        await ShowEventTable(unitEvent, new List<string> { AppResources.Covering, AppResources.Member },
+            () => jalsaLorService.GetUnitEventShifts(unitEvent.EveId),
+            shift => SignUpRow(shift.UesTitle, shift.UesMemId),
+            "ShowCovering");
+    }
+
+    /// <summary>
+    /// A need or shift and the member bringing or covering it, blank for no one
+    /// </summary>
+    private async Task<List<string>> SignUpRow(string title, int memId)
+    {
+        return new List<string>
+        {
+            title,
+            memId > 0 ? await jalsaLorService.GetMemberName(memId) : string.Empty
+        };
+    }
+
+    /// <summary>
+    /// A table of the event in a popup: its title, the column heads, then a row for each of the items read
+    /// </summary>
+    /// <param name="unitEvent">The event</param>
+    /// <param name="heads">The column heads</param>
+    /// <param name="read">Reads the items; null where they could not be read</param>
+    /// <param name="row">An item's row</param>
+    /// <param name="caller">The command, for the log</param>
+    private async Task ShowEventTable<T>(UnitEvent unitEvent, List<string> heads, Func<Task<List<T>>> read,
+        Func<T, Task<List<string>>> row, string caller)
     {
         if (unitEvent == null)
         {
@@ -459,26 +379,22 @@ public partial class UnitEventViewModel : BaseViewModel
             List<List<string>> table = new List<List<string>>
             {
                 new List<string> { unitEvent.EveTitle },
-                new List<string> { AppResources.Covering, AppResources.Member }
+                heads
             };
-            List<UnitEventShift> shifts = await jalsaLorService.GetUnitEventShifts(unitEvent.EveId);
-            if (shifts == null)
+            List<T> items = await read();
+            if (items == null)
             {
                 return;
             }
-            foreach (UnitEventShift shift in shifts)
+            foreach (T item in items)
             {
-                table.Add(new List<string>
-                {
-                    shift.UesTitle,
-                    shift.UesMemId > 0 ? await jalsaLorService.GetMemberName(shift.UesMemId) : string.Empty
-                });
+                table.Add(await row(item));
             }
             await Shell.Current.CurrentPage.ShowPopupAsync(new PopupPage(table));
         }
         catch (Exception exception)
         {
-            jalsaLorService.LogToServer(exception.Message, "ShowCovering");
+            jalsaLorService.LogToServer(exception.Message, caller);
             await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
         }
         finally
@@ -493,17 +409,7 @@ public partial class UnitEventViewModel : BaseViewModel
     [RelayCommand]
     private async Task ShowLastUpdateUser(int memId)
     {
-        try
-        {
-            var name = await jalsaLorService.GetMemberName(memId);
-
-            await Shell.Current.DisplayAlert(AppResources.LastUpdated, name, AppResources.OK);
-        }
-        catch (Exception exception)
-        {
-            jalsaLorService.LogToServer(exception.Message, "ShowLastUpdateUser");
-            await Shell.Current.DisplayAlert(AppResources.ApplicationError, exception.ToString(), AppResources.OK);
-        }
+        await DisplayLastUpdateUser(jalsaLorService, memId);
     }
 
     /// <summary>
