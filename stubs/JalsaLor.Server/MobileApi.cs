@@ -97,7 +97,7 @@ namespace JalsaLor.Server
                 case "Insert":
                     return Insert(type, sent, memId, pushes);
                 case "Update":
-                    return Update(type, sent, memId, pushes);
+                    return Update(type, sent, memId);
                 case "Delete":
                     Delete(type, Find(type, sent) ?? throw NotFound(type));
                     return new List<List<string>> { new List<string> { "Deleted", "1" } };
@@ -151,12 +151,11 @@ namespace JalsaLor.Server
             return Rows(type, new[] { record });
         }
 
-        private List<List<string>> Update(Type type, Dictionary<string, string> sent, int memId, List<(int, string)> pushes)
+        private List<List<string>> Update(Type type, Dictionary<string, string> sent, int memId)
         {
             BaseModel record = Find(type, sent) ?? throw NotFound(type);
             Assign(record, sent, true);
             Stamp(record, memId);
-            Push(record, pushes);
             return Rows(type, new[] { record });
         }
 
@@ -277,7 +276,7 @@ namespace JalsaLor.Server
             type.GetProperty(record.TablePrefix + "LastUpdateUser")?.SetValue(record, memId);
         }
 
-        /// <summary>Queues the "MessageReceived" push of an inserted or updated message.</summary>
+        /// <summary>Queues the "MessageReceived" push of an inserted message (a deletion reaches the others as a purge message).</summary>
         private void Push(BaseModel record, List<(int, string)> pushes)
         {
             if (record is Message message)
