@@ -1,8 +1,11 @@
+using System.Globalization;
 using JalsaLor.Maui.Model;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
 using JalsaLor.Maui.ViewModel;
 using JalsaLor.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 using static JalsaLor.Common.Constants;
 
@@ -71,10 +74,19 @@ namespace JalsaLor.Tests
             Assert.True(campout.ChaDiskOutOfSynch);
         }
 
-        [Fact]
-        public async Task BaseModelRoundTripKeepsDatesAfterNoonAndDecimals()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        [InlineData("th-TH")]
+        public async Task BaseModelRoundTripKeepsDatesAfterNoonAndDecimals(string deviceCulture)
         {
+            CultureInfo.CurrentCulture = new CultureInfo(deviceCulture);
             Info alice = await _server.SignedIn(2, "token-alice");
+            UnitEvent seeded = await Info.NewUnitEvent(alice);
+            seeded.EveId = 2;
+            Assert.True(await seeded.Fetch(), seeded.ErrorMessage);
+            Assert.Equal(new DateTime(2027, 2, 11, 19, 0, 0), seeded.EveWhenDateTime);
+
             UnitEvent unitEvent = await Info.NewUnitEvent(alice);
             unitEvent.EveUniId = 1;
             unitEvent.EveTitle = "Canoe trip";
@@ -113,9 +125,44 @@ namespace JalsaLor.Tests
             Assert.True(await members.Join(QueryJoins.Parents, 4), members.ErrorMessage);
             Assert.Equal(new[] { "Alice", "Bob" }, members.QueryList.Cast<Member>().Select(m => m.MemFirst).Order());
 
+            Mimage image = await Info.NewMimage(alice);
+            image.MimImage = System.Text.Encoding.Unicode.GetBytes("PNG" + deviceCulture);
+            Assert.True(await image.Insert(), image.ErrorMessage);
+            Assert.True(await image.Query("MimId"), image.ErrorMessage);
+            Assert.Equal(image.MimImage, image.QueryList.Cast<Mimage>().Single(m => m.MimId == image.MimId).MimImage);
+
             Assert.True(await fetched.Delete(), fetched.ErrorMessage);
             Assert.False(await fetched.Fetch());
             Assert.Equal("Request failed: UnitEvent not found", fetched.ErrorMessage);
+        }
+
+        [Fact]
+        public async Task BaseModelCallsThatCannotBeServedEndWithAnErrorMessage()
+        {
+            Member tokenOnly = new Member("token-alice") { MemId = 2, MyMemId = 2 };
+            Assert.True(await tokenOnly.Fetch(), tokenOnly.ErrorMessage);
+            Assert.Equal("Alice", tokenOnly.MemFirst);
+
+            Info alice = await _server.SignedIn(2, "token-alice");
+            WebApplication unavailable = WebApplication.Create();
+            unavailable.Urls.Add("http://127.0.0.1:0");
+            unavailable.MapPost("/Mobile", () => Results.StatusCode(StatusCodes.Status503ServiceUnavailable));
+            await unavailable.StartAsync();
+            JalsaLor.Common.Common.Settings.InitSettings(unavailable.Urls.First() + "/Mobile/");
+            try
+            {
+                Member member = await Info.NewMember(alice);
+                member.MemId = 2;
+                Task<bool> fetch = member.Fetch();
+                Assert.Same(fetch, await Task.WhenAny(fetch, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.False(await fetch);
+                Assert.Equal("JalsaLor server is currently unavailable, please try later", member.ErrorMessage);
+            }
+            finally
+            {
+                JalsaLor.Common.Common.Settings.InitSettings(_server.Url);
+                await unavailable.StopAsync();
+            }
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace JalsaLor.Models
 
         private const string modelNameSpace   = "JalsaLor.Models";
         private const string format24HourEnUsDate = "M/d/yyyy h:mm:ss";
+        private const int unavailableTries = 50;
 
         public BaseModel(string accessToken)
         {
@@ -98,8 +99,16 @@ namespace JalsaLor.Models
 
         private async Task<bool> DynamicRefreshToken()
         {
+            if (RefreshTokenMethod == null)
+            {
+                return true;
+            }
             NewTokenAndExpiration options3 = await  RefreshTokenMethod(MyMemId, _accessToken, _expiration);
-
+            if (options3 == null)
+            {
+                ErrorMessage = "Internet is currently unavailable, please try later";
+                return false;
+            }
 
             this._accessToken = options3.Token;
             this._expiration = options3.TokenExpiration;
@@ -110,14 +119,20 @@ namespace JalsaLor.Models
 
         public async Task<bool> Insert()
         {
-            await DynamicRefreshToken();
+            if (!await DynamicRefreshToken())
+            {
+                return false;
+            }
 
             return await UpIn("Insert");
         }
 
         public async Task<bool> Update()
         {
-            await DynamicRefreshToken();
+            if (!await DynamicRefreshToken())
+            {
+                return false;
+            }
 
             return await UpIn("Update");
         }
@@ -174,7 +189,7 @@ namespace JalsaLor.Models
                                         dateTime = dateTime.AddHours(-12);
                                     }
 
-                                    string result = dateTime.ToString(format24HourEnUsDate);
+                                    string result = dateTime.ToString(format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                                     if (afternoon)
                                     {
@@ -308,7 +323,10 @@ namespace JalsaLor.Models
 
         private async Task<bool> Obtain(string verb)
         {
-            await DynamicRefreshToken();
+            if (!await DynamicRefreshToken())
+            {
+                return false;
+            }
 
             ErrorMessage = string.Empty;
             PropertyInfo propertyInfo = null;
@@ -353,7 +371,7 @@ namespace JalsaLor.Models
                                     dateTime = dateTime.AddHours(-12);
                                 }
 
-                                string result = dateTime.ToString(format24HourEnUsDate);
+                                string result = dateTime.ToString(format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                                 if (afternoon)
                                 {
@@ -517,7 +535,7 @@ namespace JalsaLor.Models
                         if (propertyInfo.GetValue(this) != null)
                         {
                             request0.Add(propertyInfo.Name);
-                            if (propertyInfo.GetType() == typeof(DateTime))
+                            if ((Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType) == typeof(DateTime))
                             {
                                 throw new ArgumentException();
                             }
@@ -559,7 +577,10 @@ namespace JalsaLor.Models
         public async Task<bool> Join(Common.Constants.QueryJoins query, int filterValue, int? filterValue2 = null, int? filterValue3 = null, int? filterValue4 = null)
         {
 
-            await DynamicRefreshToken();
+            if (!await DynamicRefreshToken())
+            {
+                return false;
+            }
 
             ErrorMessage = string.Empty;
             try
@@ -682,7 +703,7 @@ namespace JalsaLor.Models
                             }
                             else
                             {
-                                object castedValue = fieldValue == string.Empty ? null : ConvertExact(fieldValue, nullableType);
+                                object castedValue = fieldValue == string.Empty ? null : nullableType == typeof(byte[]) ? Encoding.Unicode.GetBytes(fieldValue) : ConvertExact(fieldValue, nullableType);
                                 if (fieldValue == string.Empty && propertyInfo.Name == "MemPhoneEncrypted")
                                 {
                                     castedValue = string.Empty;
@@ -777,7 +798,7 @@ namespace JalsaLor.Models
             HttpResponseMessage response = null;
             try
             {
-                while(true)
+                for (int tries = 1; ; tries++)
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(List<List<string>>));
                     MemoryStream memoryStream = new MemoryStream();
@@ -794,7 +815,7 @@ namespace JalsaLor.Models
                         response = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
                         break;
                     }
-                    if (response.StatusCode != System.Net.HttpStatusCode.ServiceUnavailable)
+                    if (response.StatusCode != System.Net.HttpStatusCode.ServiceUnavailable || tries == unavailableTries)
                     {
                         break;
                     }
@@ -906,7 +927,7 @@ namespace JalsaLor.Models
             {
                 bool afternoon = (oneValue.Contains("PM") ? true : false);
 
-                DateTime dateTime = DateTime.ParseExact(oneValue.Replace(" AM", "").Replace(" PM", ""), format24HourEnUsDate, null);
+                DateTime dateTime = DateTime.ParseExact(oneValue.Replace(" AM", "").Replace(" PM", ""), format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (dateTime.Hour == 12)
                 {
