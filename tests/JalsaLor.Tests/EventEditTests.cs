@@ -172,6 +172,27 @@ namespace JalsaLor.Tests
         }
 
         [Fact]
+        public async Task NeedsAndShiftsThatCannotBeFetchedAreReportedAndTheEditOpens()
+        {
+            (AppDriver app, UnitEventsViewModel calendar) = await StartAliceOnCalendar();
+            app.Do(() => calendar.GoToDetailsCommand.Execute(calendar.UnitEvents.First()));
+            app.WaitForPage<EventPage>();
+            JalsaLor.Common.Common.Settings.InitSettings("http://127.0.0.1:1/Mobile/"); // the server out of reach
+            try
+            {
+                Tool(app, AppResources.Edit);
+                (_, UnitEventEditModel model) = WaitForEdit(app);
+                Assert.Empty(model.DisplayVisibleNeeds);
+                Assert.Empty(model.DisplayVisibleShifts);
+                Assert.Contains(app.Alerts, a => a.Title == AppResources.FetchError);
+            }
+            finally
+            {
+                JalsaLor.Common.Common.Settings.InitSettings(_server.Url);
+            }
+        }
+
+        [Fact]
         public async Task ABlankTitleIsRefusedAndNothingSaved()
         {
             (AppDriver app, _) = await StartAliceOnCalendar();

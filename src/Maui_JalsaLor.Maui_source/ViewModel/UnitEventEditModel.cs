@@ -622,7 +622,7 @@ public partial class UnitEventEditModel : BaseViewModel
     {
         var unitEventNeedList = new List<UnitEventNeed>();
 
-        unitEventNeedList = await jalsaLorService.GetUnitEventNeeds(UnitEvent.EveId);
+        unitEventNeedList = await jalsaLorService.GetUnitEventNeeds(UnitEvent.EveId) ?? new List<UnitEventNeed>();
 
         DisplayNeeds = new ObservableCollection<DisplayNeed>();
 
@@ -686,7 +686,7 @@ public partial class UnitEventEditModel : BaseViewModel
     {
         var unitEventShiftList = new List<UnitEventShift>();
 
-        unitEventShiftList = await jalsaLorService.GetUnitEventShifts(UnitEvent.EveId);
+        unitEventShiftList = await jalsaLorService.GetUnitEventShifts(UnitEvent.EveId) ?? new List<UnitEventShift>();
 
         DisplayShifts = new ObservableCollection<DisplayShift>();
 
