@@ -147,5 +147,17 @@ namespace JalsaLor.Tests
             Info alice = await _server.SignedIn(2, "token-alice");
             Assert.Equal("Bob Parker", await new JalsaLorService(alice).GetMemberName(3));
         }
+
+        [Fact]
+        public async Task UnitNamesThatCannotBeFetchedComeBackEmpty()
+        {
+            // no names read yet, and the fetch refused
+            Info carol = await _server.SignedIn(6, "token-carol");
+            carol.MyMemberData.MyMember.MemToken = "not-carols-token";
+            var service = new JalsaLorService(carol);
+
+            Assert.Empty(await service.GetUnitNames(true));
+            Assert.Empty(await service.GetUnitNames(null));
+        }
     }
 }

@@ -175,6 +175,7 @@ namespace JalsaLor.Maui.Services
                     missingName.MemAdult = true;
                     missingName.MemTitle = missingName.MemFirst = string.Empty;
                     missingName.MemLast = Resources.Translations.AppResources.Member + " " + memId + " " + Resources.Translations.AppResources.IsNoLonger;
+                    _info.MyMemberData.MemNameCache ??= new Dictionary<int, MemName>(); // still out of date: the next call fetches again
                     return missingName;
                 }
                 _info.MyMemberData.MemNameCacheCreated = DateTime.UtcNow;
