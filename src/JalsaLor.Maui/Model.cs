@@ -342,6 +342,7 @@ namespace JalsaLor.Maui.Model
                 .WithUrl(hubIP)
                 .WithAutomaticReconnect()
                 .Build();
+            _connection.Reconnected += SignalrReconnected;
 
             TimeSpan timeSpan = _connection.ServerTimeout;
             _connection.On<string>("MessageReceived", (message) =>

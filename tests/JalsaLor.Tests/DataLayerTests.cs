@@ -1,9 +1,12 @@
+extern alias server;
+
 using JalsaLor.Maui.Model;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.Services;
 using JalsaLor.Maui.ViewModel;
 using JalsaLor.Models;
 using Xunit;
+using server::JalsaLor.Server;
 using static JalsaLor.Common.Constants;
 
 namespace JalsaLor.Tests
@@ -47,6 +50,38 @@ namespace JalsaLor.Tests
             await ServerFixture.WaitFor(() => arrived != null);
             Assert.StartsWith(ChatsViewModel.GetGroupFolder("4"), arrived);
             Assert.Contains("Meeting moved to 7pm", File.ReadAllText(arrived));
+        }
+
+        [Fact]
+        public async Task AfterTheHubReconnectsByItselfTheGroupsAreHeardAgain()
+        {
+            // a server of its own that goes down and comes back at the same address
+            var first = ServerHost.Create("http://127.0.0.1:0");
+            await first.StartAsync();
+            string url = first.Urls.Single();
+            var second = ServerHost.Create(url);
+            JalsaLor.Common.Common.Settings.InitSettings(url + "/Mobile/");
+            try
+            {
+                Info alice = await _server.SignedIn(2, "token-alice");
+                string arrived = null;
+                alice.FileArrivedRoutine = (file, dict) => arrived = dict["T"];
+                await first.StopAsync();
+                await second.StartAsync();
+
+                Info bob = await _server.SignedIn(3, "token-bob");
+                for (int i = 0; i < 20 && arrived == null; i++) // until the hub is back: its second try is 2 seconds on
+                {
+                    await SendAs(bob, 4, "Back online");
+                    await Task.Delay(500);
+                }
+                Assert.Equal("Back online", arrived);
+            }
+            finally
+            {
+                JalsaLor.Common.Common.Settings.InitSettings(_server.Url);
+                await second.StopAsync();
+            }
         }
 
         [Fact]
