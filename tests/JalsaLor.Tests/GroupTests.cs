@@ -155,6 +155,43 @@ namespace JalsaLor.Tests
         }
 
         [Fact]
+        public async Task ANewGroupWhoseSaveStoppedAtItsMembersGetsThemAtTheNextSave()
+        {
+            (AppDriver app, _) = await StartAliceOnGroups();
+            app.Answer(AppResources.No);
+            Tool(app, AppResources.Add);
+            var model = (GroupViewModel)app.WaitForPage<GroupPage>().BindingContext;
+            app.WaitFor(() => app.Alerts.Any(a => a.Message == AppResources.IsTheNewGroup));
+            app.Do(() => app.View<Entry>("GroupNameEntry").Text = "Lantern Crew");
+            app.Do(() => app.View<ImageButton>("AddAdultButton").SendClicked());
+            ChooseMembers(app, new[] { "Carol Nguyen", "Ed Ramos" });
+            app.WaitFor(() => model.AdultMembers.Count == 2 && model.IsNotBusy);
+            app.Do(() => app.View<ImageButton>("AddYouthButton").SendClicked());
+            ChooseMembers(app, new[] { "Penny Parker" });
+            app.WaitFor(() => model.YouthMembers.Count == 1 && model.IsNotBusy);
+            try
+            {
+                // the group goes to the server, then the server is out of reach
+                app.Do(() =>
+                {
+                    app.Page.ToolbarItems.First(t => t.Text == AppResources.Save).Activate();
+                    JalsaLor.Common.Common.Settings.InitSettings("http://127.0.0.1:1/Mobile/");
+                });
+                app.WaitFor(() => app.Alerts.Any(a => a.Title == AppResources.ApplicationError) && model.IsNotBusy);
+            }
+            finally
+            {
+                JalsaLor.Common.Common.Settings.InitSettings(_server.Url);
+            }
+            int groId = _server.Store.All<ServerGroup>().Single(g => g.GroName == "Lantern Crew").GroId;
+            Assert.Empty(MembersOf(groId));
+
+            Tool(app, AppResources.Save);
+            app.WaitForPage<GroupsPage>();
+            Assert.Equal(new[] { 2, 3, 4, 6, 8 }, MembersOf(groId).Select(m => m.GrmMemId).Order());
+        }
+
+        [Fact]
         public async Task RemovingAnAdultBelowTheUnitsMinimumIsRefused()
         {
             // the unit requires 2 adults: of 3, one may go, the next may not

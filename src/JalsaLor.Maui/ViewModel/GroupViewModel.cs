@@ -263,7 +263,8 @@ public partial class GroupViewModel : BaseViewModel
         groupMember.GrmGroId = CurrentGroup.GroId;
         groupMember.GrmMemId = memId;
         groupMember.GrmReadonly = readOnly;
-        if (!await groupMember.Join(Constants.QueryJoins.InsertGroupAdultMember, groupMember.GrmGroId, groupMember.GrmMemId,
+        // one in the group already (a youth whose parents a stopped save did not copy in) is not inserted again
+        if (!await groupMember.Fetch() && !await groupMember.Join(Constants.QueryJoins.InsertGroupAdultMember, groupMember.GrmGroId, groupMember.GrmMemId,
                 Convert.ToInt32(groupMember.GrmReadonly), MyInfo.MyMemberData.MyMember.MemId))
         {
             jalsaLorService.LogToServer("Add member: " + groupMember.GrmGroId + "-" + memId + " " + groupMember.ErrorMessage, "InsertGroupMember");
@@ -284,6 +285,7 @@ public partial class GroupViewModel : BaseViewModel
             string error = await jalsaLorService.CopyInParents(CurrentGroup.GroId, memId);
             if (!string.IsNullOrEmpty(error))
             {
+                _savedReadOnly.Remove(memId); // so that the next save of a new group copies them in
                 await Shell.Current.DisplayAlert(AppResources.ApplicationError, error, AppResources.OK);
                 return false;
             }
@@ -459,6 +461,11 @@ public partial class GroupViewModel : BaseViewModel
                 bool renamed = name != _savedName;
                 foreach (Member member in members)
                 {
+                    // one that the save of this new group did not get to, as it stopped at a failure
+                    if (!_savedReadOnly.ContainsKey(member.MemId) && !await InsertGroupMember(member.MemId, member.MemReadOnly, !member.MemAdult))
+                    {
+                        return;
+                    }
                     bool readOnlyChanged = _savedReadOnly.TryGetValue(member.MemId, out bool savedReadOnly) && savedReadOnly != member.MemReadOnly;
                     if (readOnlyChanged)
                     {
