@@ -10,8 +10,7 @@ namespace JalsaLor.Maui.Services
             if (value != null)
             {
                 var imageBytes = (byte[])value;
-                var stream = new MemoryStream(imageBytes);
-                imageSource = ImageSource.FromStream(() => stream);
+                imageSource = ImageSource.FromStream(() => new MemoryStream(imageBytes));
             }
             return imageSource;
         }
