@@ -42,7 +42,7 @@ internal static class ProfanityFilter
         string allLower = string.Join("", chars);
         foreach (string s in Contains)
         {
-            if (allLower.Contains(s))
+            if (allLower.Contains(s) || message.ToLower().Contains(s)) // the list's entries with digits, such as "sh1t"
             {
                 return s;
             }
