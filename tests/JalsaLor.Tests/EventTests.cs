@@ -186,6 +186,10 @@ namespace JalsaLor.Tests
 
             Assert.False(Picker(page, 0).IsEnabled);
             Assert.Contains(page.Descendants().OfType<Label>(), l => l.Text == AppResources.PastDeadline);
+            // RSVPing for his son instead: bringing and covering stay off
+            Pick(app, page, 3, model.MemName.Single(m => m.MemId == 5), model);
+            Assert.False(Picker(page, 1).IsEnabled);
+            Assert.False(Picker(page, 2).IsEnabled);
 
             // what a picker would send, were it enabled
             app.Do(() => model.GoingPickerSelectedItemChangedCommand.Execute(AppResources.Yes));

@@ -44,7 +44,8 @@ public partial class EventPage : ContentPage
             int selItem = -1;
             if (_viewModel.UnitEventParticipant != null)
             {
-                selItem = _goingList.IndexOf(Enum.GetName(_viewModel.UnitEventParticipant.UepRsvpStatusValue.GetType(), _viewModel.UnitEventParticipant.UepRsvpStatusValue));
+                // the enum's name is the key of its translated text in the list
+                selItem = _goingList.IndexOf(AppResources.ResourceManager.GetString(_viewModel.UnitEventParticipant.UepRsvpStatusValue.ToString(), AppResources.Culture));
             }
             else
             {
@@ -97,7 +98,7 @@ public partial class EventPage : ContentPage
             int selItem = -1;
             if (_viewModel.UnitEventParticipant != null)
             {
-                selItem = _goingList.IndexOf(Enum.GetName(_viewModel.UnitEventParticipant.UepRsvpStatusValue.GetType(), _viewModel.UnitEventParticipant.UepRsvpStatusValue));
+                selItem = _goingList.IndexOf(AppResources.ResourceManager.GetString(_viewModel.UnitEventParticipant.UepRsvpStatusValue.ToString(), AppResources.Culture));
             }
             GoingPicker.SelectedIndex = selItem;
 
@@ -143,8 +144,9 @@ public partial class EventPage : ContentPage
 
     void SetPickers()
     {
-        BringingPicker.IsEnabled = true;
-        CoveringPicker.IsEnabled = true;
+        // past the cutoff or the end of the event they stay off
+        BringingPicker.IsEnabled = !_viewModel.IsLocked();
+        CoveringPicker.IsEnabled = !_viewModel.IsLocked();
 
         List<String> bringingList = new();
         int bringingIndex = -1;

@@ -93,7 +93,7 @@ public partial class UnitEventViewModel : BaseViewModel
     /// <summary>
     /// Past the signup cutoff or the end of the event nothing changes any more
     /// </summary>
-    private bool IsLocked()
+    internal bool IsLocked()
     {
         return UnitEvent == null
                || (UnitEvent.EveCutoffDateTime != null && UnitEvent.EveCutoffDateTime < DateTime.UtcNow)
