@@ -71,7 +71,8 @@ namespace JalsaLor.Maui.View
                 int selectedIndex = -1;
                 if (_viewModel.CurrentMember.MemGender != null)
                 {
-                    selectedIndex = GenderSource1.IndexOf(Enum.GetName(_viewModel.CurrentMember.MemGenderValue.GetType(), _viewModel.CurrentMember.MemGenderValue));
+                    // the enum's name is the key of its translated text in the list
+                    selectedIndex = GenderSource1.IndexOf(AppResources.ResourceManager.GetString(_viewModel.CurrentMember.MemGenderValue.ToString(), AppResources.Culture));
                 }
                 GenderPicker.SelectedIndex = selectedIndex;
 
