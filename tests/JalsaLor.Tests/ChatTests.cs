@@ -259,6 +259,41 @@ namespace JalsaLor.Tests
         }
 
         [Fact]
+        public async Task ARebuildThatFailsLeavesScrollingToTheTopWorking()
+        {
+            Info bob = await _server.SignedIn(3, "token-bob");
+            int groId = await StoreGroup("Failed Write", 3);
+            DateTime start = new DateTime(2026, 3, 1, 15, 0, 0);
+            foreach (int i in new[] { 1, 2, 3 })
+            {
+                await Send(bob, groId, "Part " + i, start.AddDays(i));
+            }
+            Preferences.Default.Set("JalsaLorMessageCount", 2);
+            try
+            {
+                AppDriver app = await OpenChat(2, "token-alice", groId);
+                app.WaitFor(() => Shown(app).Count == 2);
+                // the control file cannot be written while a message's arrival rebuilds the page
+                string control = Path.Combine(ChatsViewModel.GetGroupFolder(groId.ToString()), "ControlFile.txt");
+                string kept = File.ReadAllText(control);
+                File.Delete(control);
+                Directory.CreateDirectory(control);
+                await Send(bob, groId, "Part 4", DateTime.UtcNow);
+                app.WaitFor(() => app.Alerts.Any(a => a.Title == AppResources.Error));
+                Directory.Delete(control);
+                File.WriteAllText(control, kept);
+
+                app.Do(() => app.View<ScrollView>("ChatScrollView").SendScrolled(0, 0));
+
+                app.WaitFor(() => Shown(app).Any(m => m.Text == "Part 1"));
+            }
+            finally
+            {
+                Preferences.Default.Remove("JalsaLorMessageCount");
+            }
+        }
+
+        [Fact]
         public async Task AnAdultLeavingIsWarnedWhenTooFewAdultsRemainAndChatsRefresh()
         {
             int groId = await StoreGroup("Short Handed", 3);

@@ -338,7 +338,7 @@ public partial class ChatPage : ContentPage
         t.Start();
     }
 
-    void TimerPop3()
+    void TimerPop3(bool last = false)
     {
         if (_buildInProgress)
             return;
@@ -349,12 +349,14 @@ public partial class ChatPage : ContentPage
                 await DoTheScroll();
             }
         });
+        if (last)
+            return;     // the chain ends here
         var t = Application.Current.Dispatcher.CreateTimer();
         t.Interval = TimeSpan.FromMilliseconds(100);
         t.IsRepeating = false;
         t.Tick += (s, e) =>
         {
-            TimerPop3();
+            TimerPop3(true);
         };
         t.Start();
     }
@@ -442,6 +444,7 @@ public partial class ChatPage : ContentPage
             if (!_info.MyMemberData.MySubscribeGroups.ContainsKey(_viewModel.Chat.ChaGroId))
 			{
 				await Shell.Current.Navigation.PopAsync(true); // give up!!
+				return;
             }
 
             bool forward = false;	// future messages to get.
@@ -632,6 +635,7 @@ public partial class ChatPage : ContentPage
         }
         catch (Exception ex)
         {
+            _buildInProgress = false;
             await Shell.Current.DisplayAlert(AppResources.Error, ex.Message, AppResources.OK);
         }
     }
@@ -1179,6 +1183,8 @@ public partial class ChatPage : ContentPage
 			if (gmDelete.ErrorMessage != string.Empty)
 			{
                 _jalsaLorService.LogToServer("Leave Group: " + gmDelete.GrmGroId + "-" + gmDelete.GrmMemId + " " + gmDelete.ErrorMessage, "LeaveGroupClick");
+                await Shell.Current.DisplayAlert(AppResources.Error, gmDelete.ErrorMessage, AppResources.OK);
+                return;
             }
 
             // back to chats page !!, refresh it!
