@@ -13,6 +13,9 @@ public partial class PopupGroupMembers : CommunityToolkit.Maui.Views.Popup
 
     private List<MemName> returnMems = new List<MemName>();
 
+    // the switch mapper is global: its mapping is added once for the app's life
+    private static bool _switchModified;
+
     public PopupGroupMembers(Dictionary<int, MemName> shortList)
     {
         InitializeComponent();
@@ -193,6 +196,11 @@ public partial class PopupGroupMembers : CommunityToolkit.Maui.Views.Popup
 
     private void ModifySwitch()
     {
+        if (_switchModified)
+        {
+            return;
+        }
+        _switchModified = true;
         Microsoft.Maui.Handlers.SwitchHandler.Mapper.AppendToMapping("Custom", (h, v) =>
         {
         });

@@ -37,7 +37,7 @@ public partial class SettingsPage : ContentPage
             _viewModel.LastLogin = AppResources.Never;
             if (_viewModel.MyInfo.MyMemberData.MyMember.MemLastWindowsAccessTime.HasValue)
                 _viewModel.LastLogin =
-                    _viewModel.MyInfo.MyMemberData.MyMember.MemLastWindowsAccessTime.Value.ToLocalTime().ToString("MM/dd/yy hh:mm");
+                    _viewModel.MyInfo.MyMemberData.MyMember.MemLastWindowsAccessTime.Value.ToLocalTime().ToString("MM/dd/yy hh:mm tt");
      
 
 

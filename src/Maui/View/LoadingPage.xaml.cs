@@ -116,8 +116,8 @@ public partial class LoadingPage : ContentPage
         }
         CheckTwoFactorButton.IsEnabled = false;
         ResendOneTimePasswordButton.IsEnabled = false;
-        await lvm.CheckTwoFactor(OneTimePassword);
         OneTimePassword.IsEnabled = false;
+        await lvm.CheckTwoFactor(OneTimePassword);
         OneTimePassword.IsEnabled = true;
         CheckTwoFactorButton.IsEnabled = true;
         ResendOneTimePasswordButton.IsEnabled = true;
