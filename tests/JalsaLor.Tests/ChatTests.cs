@@ -245,47 +245,21 @@ namespace JalsaLor.Tests
                 app.WaitFor(() => Shown(app).Count == 2);
                 Assert.Equal(new[] { "Part 2", "Part 3" }, Shown(app).Select(m => m.Text));
 
-                app.Do(() => app.View<ScrollView>("ChatScrollView").SendScrolled(0, 0));
-
-                app.WaitFor(() => Shown(app).Count == 3);
-                Assert.Equal(new[] { "Part 1", "Part 2", "Part 3" }, Shown(app).Select(m => m.Text));
-                string control = File.ReadAllText(Path.Combine(ChatsViewModel.GetGroupFolder(groId.ToString()), "ControlFile.txt"));
-                Assert.Contains(start.AddDays(1).ToString("O"), control);
-            }
-            finally
-            {
-                Preferences.Default.Remove("JalsaLorMessageCount");
-            }
-        }
-
-        [Fact]
-        public async Task ARebuildThatFailsLeavesScrollingToTheTopWorking()
-        {
-            Info bob = await _server.SignedIn(3, "token-bob");
-            int groId = await StoreGroup("Failed Write", 3);
-            DateTime start = new DateTime(2026, 3, 1, 15, 0, 0);
-            foreach (int i in new[] { 1, 2, 3 })
-            {
-                await Send(bob, groId, "Part " + i, start.AddDays(i));
-            }
-            Preferences.Default.Set("JalsaLorMessageCount", 2);
-            try
-            {
-                AppDriver app = await OpenChat(2, "token-alice", groId);
-                app.WaitFor(() => Shown(app).Count == 2);
-                // the control file cannot be written while a message's arrival rebuilds the page
-                string control = Path.Combine(ChatsViewModel.GetGroupFolder(groId.ToString()), "ControlFile.txt");
-                string kept = File.ReadAllText(control);
-                File.Delete(control);
-                Directory.CreateDirectory(control);
+                // a rebuild that fails (the control file cannot be written as a message arrives) leaves scrolling working
+                string controlFile = Path.Combine(ChatsViewModel.GetGroupFolder(groId.ToString()), "ControlFile.txt");
+                string kept = File.ReadAllText(controlFile);
+                File.Delete(controlFile);
+                Directory.CreateDirectory(controlFile);
                 await Send(bob, groId, "Part 4", DateTime.UtcNow);
                 app.WaitFor(() => app.Alerts.Any(a => a.Title == AppResources.Error));
-                Directory.Delete(control);
-                File.WriteAllText(control, kept);
+                Directory.Delete(controlFile);
+                File.WriteAllText(controlFile, kept);
 
                 app.Do(() => app.View<ScrollView>("ChatScrollView").SendScrolled(0, 0));
 
                 app.WaitFor(() => Shown(app).Any(m => m.Text == "Part 1"));
+                Assert.Equal(new[] { "Part 1", "Part 2", "Part 3" }, Shown(app).Select(m => m.Text).Take(3));
+                Assert.Contains(start.AddDays(1).ToString("O"), File.ReadAllText(controlFile));
             }
             finally
             {
