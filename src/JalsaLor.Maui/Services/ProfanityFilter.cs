@@ -40,9 +40,10 @@ internal static class ProfanityFilter
         }
 
         string allLower = string.Join("", chars);
+        string messageLower = message.ToLower();    // for the list's entries with digits, such as "sh1t"
         foreach (string s in Contains)
         {
-            if (allLower.Contains(s) || message.ToLower().Contains(s)) // the list's entries with digits, such as "sh1t"
+            if (allLower.Contains(s) || messageLower.Contains(s))
             {
                 return s;
             }
