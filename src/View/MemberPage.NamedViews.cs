@@ -8,7 +8,7 @@ namespace JalsaLor.Maui.View;
 public partial class MemberPage : ContentPage
 {
     // The named views that the page's code shows, hides and locks. The toolbar items come from the XAML;
-    // these are made by BuildContent (MauiApp/View/MemberPage.xaml.cs), which lays the page out.
+    // these are made by BuildContent (MemberPage.Layout.cs), which lays the page out.
     Entry PhoneNumber;
     Picker GenderPicker;
     Entry Position;
