@@ -45,15 +45,15 @@ namespace JalsaLor.Maui.Helpers
                 return firstThreeNumbers;
             }
             string remainingNumbers = phoneNumber.Substring(3);
-            using SHA256 sHA256 = SHA256.Create();
+            using SHA256 sha256 = SHA256.Create();
             byte[] bytes = Encoding.UTF8.GetBytes(remainingNumbers);
-            byte[] input = sHA256.ComputeHash(bytes);
+            byte[] hash = sha256.ComputeHash(bytes);
             StringBuilder stringBuilder = new StringBuilder();
 
             stringBuilder.Append(firstThreeNumbers);
-            for (int i = 0; i < input.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                stringBuilder.Append(input[i].ToString("x2"));
+                stringBuilder.Append(hash[i].ToString("x2"));
             }
             return stringBuilder.ToString();
         }

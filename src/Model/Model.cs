@@ -211,7 +211,7 @@ namespace JalsaLor.Maui.Model
             GetStepCompleted = "Secrets";
 
             _memberData.MyMember = new Member(secrets.Token);
-            _memberData.MyMember.MemId = (int)secrets.MemId;
+            _memberData.MyMember.MemId = secrets.MemId;
             _memberData.MyMember.MemToken = secrets.Token;
             _memberData.MyMember.MemLastTokenExpirationTime = secrets.TokenExpiration;
             _memberData.MyMember.MyMemId = secrets.MemId;
@@ -239,7 +239,7 @@ namespace JalsaLor.Maui.Model
                 _memberData.MyMember.MemLastTokenExpirationTime = secrets.TokenExpiration;
             }
 
-            _memberData.MyMember.MemId = (int)secrets.MemId;
+            _memberData.MyMember.MemId = secrets.MemId;
             bool resultOkay = await _memberData.MyMember.Fetch();
             if (!resultOkay)
             {
@@ -305,13 +305,13 @@ namespace JalsaLor.Maui.Model
                 foreach (Group g in group.QueryList)
                 {
                     _memberData.MySubscribeGroups.TryAdd(g.GroId, g.GroName);
-                    if (!(bool)g.GrmReadonly && !_memberData.MyMember.MemReadOnly)
+                    if (!g.GrmReadonly && !_memberData.MyMember.MemReadOnly)
                     {
                         _memberData.MySendGroups.TryAdd(g.GroId, g.GroName);
                     }
                     if (g.GroEveId != null)
                     {
-                        _memberData.MyEventGroups.TryAdd(g.GroId, (DateTime)g.GroLastUpdateTime);
+                        _memberData.MyEventGroups.TryAdd(g.GroId, g.GroLastUpdateTime);
                     }
                 }
             }
@@ -344,7 +344,6 @@ namespace JalsaLor.Maui.Model
                 .Build();
             _connection.Reconnected += SignalrReconnected;
 
-            TimeSpan timeSpan = _connection.ServerTimeout;
             _connection.On<string>("MessageReceived", (message) =>
             {
                 SignalrProcessIncomingMessage(message);
@@ -370,8 +369,7 @@ namespace JalsaLor.Maui.Model
             {
                 message.Add(grId.ToString());
             }
-            string[] dict = message.ToArray();
-            await _connection.InvokeAsync("Subscribe", dict);
+            await _connection.InvokeAsync("Subscribe", message.ToArray());
         }
 
         public delegate void FileArrived(string fileArrived, Dictionary<string, string> messageDict);

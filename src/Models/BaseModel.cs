@@ -50,7 +50,7 @@ namespace JalsaLor.Models
         public List<object> QueryList { get; set; }
 
         private const string modelNameSpace   = "JalsaLor.Models";
-        private const string format24HourEnUsDate = "M/d/yyyy h:mm:ss";
+        private const string format12HourEnUsDate = "M/d/yyyy h:mm:ss";
         private const int unavailableTries = 50;
 
         public BaseModel(string accessToken)
@@ -103,15 +103,15 @@ namespace JalsaLor.Models
             {
                 return true;
             }
-            NewTokenAndExpiration options3 = await  RefreshTokenMethod(MyMemId, _accessToken, _expiration);
-            if (options3 == null)
+            NewTokenAndExpiration newToken = await  RefreshTokenMethod(MyMemId, _accessToken, _expiration);
+            if (newToken == null)
             {
                 ErrorMessage = "Internet is currently unavailable, please try later";
                 return false;
             }
 
-            this._accessToken = options3.Token;
-            this._expiration = options3.TokenExpiration;
+            this._accessToken = newToken.Token;
+            this._expiration = newToken.TokenExpiration;
 
 
             return true;
@@ -189,7 +189,7 @@ namespace JalsaLor.Models
                                         dateTime = dateTime.AddHours(-12);
                                     }
 
-                                    string result = dateTime.ToString(format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
+                                    string result = dateTime.ToString(format12HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                                     if (afternoon)
                                     {
@@ -371,7 +371,7 @@ namespace JalsaLor.Models
                                     dateTime = dateTime.AddHours(-12);
                                 }
 
-                                string result = dateTime.ToString(format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
+                                string result = dateTime.ToString(format12HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                                 if (afternoon)
                                 {
@@ -443,7 +443,7 @@ namespace JalsaLor.Models
                         if (nullableType == typeof(byte[]))
                         {
                             
-                            castedValue = Encoding.Unicode.GetBytes((string)value);
+                            castedValue = Encoding.Unicode.GetBytes(value);
 
                         }
                         else
@@ -758,7 +758,6 @@ namespace JalsaLor.Models
         private async Task<string> SendRowsToServer(List<List<string>> requestList, List<List<string>> responseList)
         {
 
-            HttpClientHandler handler = new HttpClientHandler();
 
             try
             {
@@ -828,8 +827,8 @@ namespace JalsaLor.Models
                     {
                         return "JalsaLor server is currently unavailable, please try later";
                     }
-                    var options = await this.RefreshTokenMethod(0, string.Empty, DateTime.MinValue);
-                    if (options == null)
+                    var newToken = await this.RefreshTokenMethod(0, string.Empty, DateTime.MinValue);
+                    if (newToken == null)
                     {
                         return "Internet is currently unavailable, please try later";
                     }
@@ -927,7 +926,7 @@ namespace JalsaLor.Models
             {
                 bool afternoon = (oneValue.Contains("PM") ? true : false);
 
-                DateTime dateTime = DateTime.ParseExact(oneValue.Replace(" AM", "").Replace(" PM", ""), format24HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
+                DateTime dateTime = DateTime.ParseExact(oneValue.Replace(" AM", "").Replace(" PM", ""), format12HourEnUsDate, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (dateTime.Hour == 12)
                 {
