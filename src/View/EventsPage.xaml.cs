@@ -26,8 +26,8 @@ public partial class EventsPage : ContentPage
 
         // detect user changing the view
         foreach (var item in this.ToolbarItems)
-            if (((ToolbarItem)item).Text == JalsaLor.Maui.Resources.Translations.AppResources.FilterOff)
-                ((ToolbarItem)item).Clicked += FilterOff_Clicked;
+            if (item.Text == JalsaLor.Maui.Resources.Translations.AppResources.FilterOff)
+                item.Clicked += FilterOff_Clicked;
 
         viewModel.GetUnitEventsAsync();
     }

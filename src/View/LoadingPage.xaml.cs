@@ -20,7 +20,6 @@ public partial class LoadingPage : ContentPage
     #region Private Properties
     private LoadingViewModel lvm;
     private JalsaLorService jalsaLorService;
-    private LoadingViewModel _viewModel;
     #endregion
 
     #region Constructors
@@ -36,7 +35,6 @@ public partial class LoadingPage : ContentPage
             InitializeComponent();
 
             BindingContext = model;
-            _viewModel = model;
             this.lvm = model;
             Loaded += Loading_Loaded;
 

@@ -28,15 +28,9 @@ public partial class PopupSelect : Popup
             Closed += OnClosed;
             if (Application.Current!.RequestedTheme == AppTheme.Light) Color = Colors.White;
             else Color = Colors.DarkSlateGray;
-            new Style(typeof(Label));
-            if (Application.Current.Resources.TryGetValue("MediumLabelBold", out var valueObj))
-                _ = (Style)valueObj;
             Style smallStyle = new(typeof(Label));
-            if (Application.Current.Resources.TryGetValue("SmallLabelBold", out valueObj))
+            if (Application.Current.Resources.TryGetValue("SmallLabelBold", out var valueObj))
                 smallStyle = (Style)valueObj;
-            new Style(typeof(Label));
-            if (Application.Current.Resources.TryGetValue("MediumLabel", out valueObj))
-                _ = (Style)valueObj;
             Style borderStyle = new(typeof(Border));
             if (Application.Current.Resources.TryGetValue("StandardBorder", out valueObj))
                 borderStyle = (Style)valueObj;

@@ -13,14 +13,4 @@ public partial class EventPage : ContentPage
             unitEvent.EveLastUpdateUser = userId;
         }
     }
-
-    // <summary>
-    // return the view model
-    // </summary>
-    private static dynamic GetViewModel(ViewModel.UnitEventViewModel viewModel) => viewModel;
-
-    // <summary>
-    // return the UnitEvent property of the view model or null
-    // </summary>
-    private static dynamic? GetUnitEvent(ViewModel.UnitEventViewModel? viewModel) => viewModel?.UnitEvent;
 }
