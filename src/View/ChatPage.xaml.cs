@@ -74,8 +74,8 @@ public partial class ChatPage : ContentPage
 		int sendGroId = _viewModel.Chat.ChaGroId;
 		for (int i = 0; i < _info.MyMemberData.MySendGroups.Count; i++)
 		{
-			var memId = _info.MyMemberData.MySendGroups.Keys.ElementAt(i);
-			if (sendGroId == memId)
+			var groId = _info.MyMemberData.MySendGroups.Keys.ElementAt(i);
+			if (sendGroId == groId)
 			{
 				found = true;
 				break;
@@ -1100,7 +1100,6 @@ public partial class ChatPage : ContentPage
 			// use the classId as it's the message to be purged.
 			// we need the milliseconds as well to find the merged chat files.
             DateTime dt = DateTime.UtcNow;
-            var secondsDt = new DateTime(dt.Ticks - dt.Ticks % TimeSpan.TicksPerSecond, dt.Kind);
 
             var purgeMsg = await Info.NewMessage(_info);
 			purgeMsg.MesGroId = _viewModel.Chat.ChaGroId;

@@ -117,7 +117,7 @@ public partial class GroupPage : ContentPage
                 if (await Shell.Current.DisplayAlert(AppResources.NewGroup, AppResources.IsTheNewGroup, AppResources.Yes, AppResources.No))
                 {
                     // Only query your own groups
-                    List<int> eventsLikedToGroup=new List<int>();
+                    List<int> eventsLinkedToGroup=new List<int>();
                     Group grp = await Info.NewGroup(_info);
                     grp.GroUniId = _info.MyMemberData.MyUnit.UniId;
                     await grp.Query("GroUniId");
@@ -131,7 +131,7 @@ public partial class GroupPage : ContentPage
                     {
                         if (g.GroEveId != null && g.GroEveId != 0)
                         {
-                            eventsLikedToGroup.Add((int)g.GroEveId);
+                            eventsLinkedToGroup.Add((int)g.GroEveId);
                         }
                     }
 
@@ -139,7 +139,7 @@ public partial class GroupPage : ContentPage
                     foreach (UnitEvent e in await _viewModel.jalsaLorService.GetUnitEvents())
                     {
                         if ( e.EveWhenDateTime < DateTime.Now) continue;
-                        if(eventsLikedToGroup.Contains(e.EveId)) continue;
+                        if(eventsLinkedToGroup.Contains(e.EveId)) continue;
                         MemName mem = new MemName();
                         mem.MemAdult = false;
                         mem.MemFirst = e.EveWhenDateTime.ToString("MMM d") + ":";

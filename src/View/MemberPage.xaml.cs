@@ -184,9 +184,9 @@ namespace JalsaLor.Maui.View
 
         async void DeleteFamily(System.Object sender, System.EventArgs e)
         {
-            var m = (ImageButton)sender;
-            int i = int.Parse(m.ClassId);
-            await _viewModel.DeleteFamily(i);
+            var button = (ImageButton)sender;
+            int memId = int.Parse(button.ClassId);
+            await _viewModel.DeleteFamily(memId);
         }
 
         async void OnSwiped(System.Object sender, Microsoft.Maui.Controls.SwipedEventArgs e)

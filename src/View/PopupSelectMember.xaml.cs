@@ -60,10 +60,10 @@ public partial class PopupSelectMember : Popup
                 mediumLabelStyle = (Microsoft.Maui.Controls.Style)style;
             }
 
-            Style labelStyle = new Style(typeof(Microsoft.Maui.Controls.Border));
+            Style borderStyle = new Style(typeof(Microsoft.Maui.Controls.Border));
             if (Application.Current.Resources.TryGetValue("StandardBorder", out style))
             {
-                labelStyle = (Microsoft.Maui.Controls.Style)style;
+                borderStyle = (Microsoft.Maui.Controls.Style)style;
             }
 
 
@@ -75,7 +75,7 @@ public partial class PopupSelectMember : Popup
             }
 
             var scrollView = new ScrollView();
-            var border = new Border { Style = labelStyle, Padding = new Thickness(3,3,3,3), WidthRequest=pWidth}; 
+            var border = new Border { Style = borderStyle, Padding = new Thickness(3,3,3,3), WidthRequest=pWidth}; 
             scrollView.Content = border;
 
             var stackLayout = new VerticalStackLayout();
@@ -136,8 +136,7 @@ public partial class PopupSelectMember : Popup
             }
             _picker.ItemsSource = items;
             
-            int selectedIndex = -1;
-            _picker.SelectedIndex = selectedIndex;
+            _picker.SelectedIndex = -1;
 
 			_picker.HorizontalOptions = LayoutOptions.Center;
             _picker.WidthRequest = pWidth - 6;

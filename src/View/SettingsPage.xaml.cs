@@ -30,9 +30,9 @@ public partial class SettingsPage : ContentPage
             pickerItems.Add(AppResources.TwelveHours);
             pickerItems.Add(AppResources.Daily);
             pickerItems.Add(AppResources.Weekly);
-            MaximumFrequencyPickerPicker.ItemsSource = pickerItems;
+            MaximumFrequencyPicker.ItemsSource = pickerItems;
             int index = pickerItems.IndexOf(frequency);
-            MaximumFrequencyPickerPicker.SelectedIndex = index;
+            MaximumFrequencyPicker.SelectedIndex = index;
 
             _viewModel.LastLogin = AppResources.Never;
             if (_viewModel.MyInfo.MyMemberData.MyMember.MemLastWindowsAccessTime.HasValue)
@@ -102,7 +102,7 @@ public partial class SettingsPage : ContentPage
         if (!((CheckBox)sender).IsChecked) return;
         RemindersOnly.IsChecked = false;
         None.IsChecked = false;
-        MaximumFrequencyPicker.IsVisible = true;
+        MaximumFrequencyRow.IsVisible = true;
     }
 
     void OnRemindersOnlyChanged(object sender, CheckedChangedEventArgs e)
@@ -110,14 +110,14 @@ public partial class SettingsPage : ContentPage
         if (!((CheckBox)sender).IsChecked) return;
         ChatsAndReminders.IsChecked = false;
         None.IsChecked = false;
-        MaximumFrequencyPicker.IsVisible = true;
+        MaximumFrequencyRow.IsVisible = true;
     }
     void OnNoneChanged(object sender, CheckedChangedEventArgs e)
     {
         if (!((CheckBox)sender).IsChecked) return;
         RemindersOnly.IsChecked = false;
         ChatsAndReminders.IsChecked = false;
-        MaximumFrequencyPicker.IsVisible = false;
+        MaximumFrequencyRow.IsVisible = false;
     }
 
 }
