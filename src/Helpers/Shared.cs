@@ -15,7 +15,7 @@ namespace JalsaLor.Maui.Helpers
 {
     internal class Shared
     {
-        internal static bool SetChatMaster(Info info)
+        internal static bool IsChatMaster(Info info)
         {
             if ((info == null) || (info.MyMemberData == null) || (info.MyMemberData.MyMember == null) || (info.MyMemberData.MyMember.MemChatmaster == false))
             {

@@ -13,7 +13,7 @@ public partial class AboutPage : ContentPage
 		InitializeComponent();
 		BindingContext = viewModel;
 		_viewModel = viewModel;
-		_viewModel.IsCM = Shared.SetChatMaster(viewModel.MyInfo);
+		_viewModel.IsCM = Shared.IsChatMaster(viewModel.MyInfo);
 		Version.Text = AppResources.Version + " " + AppInfo.VersionString;
 	}
 

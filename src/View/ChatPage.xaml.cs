@@ -54,7 +54,7 @@ public partial class ChatPage : ContentPage
 		
 		BindingContext = viewModel;
 		_viewModel = viewModel;
-		_viewModel.IsCM = Helpers.Shared.SetChatMaster(info);
+		_viewModel.IsCM = Helpers.Shared.IsChatMaster(info);
 		_info = info;
 		_jalsaLorService = jalsaLorService;
 		_semaphoreMessage = new SemaphoreSlim(1, 1);

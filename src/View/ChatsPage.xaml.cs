@@ -17,7 +17,7 @@ public partial class ChatsPage : ContentPage
         BindingContext = viewModel;
         _info = info;
         _viewModel = viewModel;
-        viewModel.IsCM = Shared.SetChatMaster(info);
+        viewModel.IsCM = Shared.IsChatMaster(info);
     }
 
     protected override async void OnAppearing()

@@ -12,7 +12,7 @@ namespace JalsaLor.Maui.View
         {
             InitializeComponent();
             BindingContext = _viewModel = viewModel;
-            _viewModel.IsCM = Shared.SetChatMaster(info);
+            _viewModel.IsCM = Shared.IsChatMaster(info);
 
             if (!ToolBarSaveItem.IsEnabled || !viewModel.IsCM)
                 ToolbarItems.Remove(ToolBarSaveItem);

@@ -21,7 +21,7 @@ public partial class EventPage : ContentPage
         BindingContext = viewModel;
         _viewModel = viewModel;
 
-        _viewModel.IsCM = Shared.SetChatMaster(info);
+        _viewModel.IsCM = Shared.IsChatMaster(info);
         if (!ToolBarDeleteItem.IsEnabled || !viewModel.IsCM)
             ToolbarItems.Remove(ToolBarDeleteItem);
         if (!ToolBarEditItem.IsEnabled || !viewModel.IsCM)

@@ -20,7 +20,7 @@ public partial class EventsPage : ContentPage
         _viewModel = viewModel;
 
         // only chat masters can add calendar events
-        viewModel.IsEsCM = Helpers.Shared.SetChatMaster(info);
+        viewModel.IsEsCM = Helpers.Shared.IsChatMaster(info);
         if (!ToolBarAddItem.IsEnabled || !viewModel.IsEsCM)
             ToolbarItems.Remove(ToolBarAddItem);
 

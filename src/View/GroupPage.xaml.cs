@@ -26,7 +26,7 @@ public partial class GroupPage : ContentPage
         _info = info;
         _viewModel.CanEdit = true;
 
-        viewModel.IsCM = Shared.SetChatMaster(info);
+        viewModel.IsCM = Shared.IsChatMaster(info);
         viewModel.IsNotCM = !_viewModel.IsCM;
 
         if (!ToolBarDeleteItem.IsEnabled || !viewModel.IsCM)

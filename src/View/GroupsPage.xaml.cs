@@ -22,7 +22,7 @@ public partial class GroupsPage : ContentPage
         _info = info;
         _viewModel = viewModel;
 
-        viewModel.IsCM = Shared.SetChatMaster(info);
+        viewModel.IsCM = Shared.IsChatMaster(info);
 
         if (!ToolBarAddItem.IsEnabled || !viewModel.IsCM)
         {

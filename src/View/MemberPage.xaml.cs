@@ -23,7 +23,7 @@ namespace JalsaLor.Maui.View
             // default to being able to edit
             _viewModel.CanEdit = true;
             
-            _viewModel.IsCM = Shared.SetChatMaster(info);
+            _viewModel.IsCM = Shared.IsChatMaster(info);
 
             if (!ToolBarDeleteItem.IsEnabled || !viewModel.IsCM)
                 // Not enabled, remove button option for a nicer look.

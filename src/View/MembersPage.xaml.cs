@@ -21,7 +21,7 @@ public partial class MembersPage : ContentPage
         _info = info;
         _viewModel = viewModel;
 
-        viewModel.IsEsCM = Shared.SetChatMaster(info);
+        viewModel.IsEsCM = Shared.IsChatMaster(info);
         if (ToolBarAddItem.IsEnabled == false
             || !viewModel.IsEsCM)
         {

@@ -12,7 +12,7 @@ public partial class MorePage : ContentPage
     {
         InitializeComponent();
         BindingContext=viewModel;
-        viewModel.IsCM = Helpers.Shared.SetChatMaster(info);
+        viewModel.IsCM = Helpers.Shared.IsChatMaster(info);
         _viewModel = viewModel;
     }
 

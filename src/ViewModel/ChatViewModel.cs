@@ -35,6 +35,6 @@ public partial class ChatViewModel : BaseViewModel
     {
         _jalsaLorService = jalsaLorService;
         _info = info;
-        IsCM = Shared.SetChatMaster(info);
+        IsCM = Shared.IsChatMaster(info);
     }
 }

@@ -65,7 +65,7 @@ public partial class GroupViewModel : BaseViewModel
     {
         this.jalsaLorService = jalsaLorService;
         MyInfo = info;
-        IsCM = Shared.SetChatMaster(info);
+        IsCM = Shared.IsChatMaster(info);
         IsNotCM = !IsCM;
         CanEdit = IsCM;
     }

@@ -29,7 +29,7 @@ public partial class GroupsViewModel : BaseViewModel
         Title = AppResources.Groups;
         _jalsaLorService = jalsaLorService;
         _info = info;
-        IsCM = Shared.SetChatMaster(info);
+        IsCM = Shared.IsChatMaster(info);
     }
 
     /// <summary>

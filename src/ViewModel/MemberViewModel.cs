@@ -71,7 +71,7 @@ public partial class MemberViewModel : BaseViewModel
         Title = AppResources.Member;
         _jalsaLorService = jalsaLorService;
         _info = info;
-        IsCM = Shared.SetChatMaster(info);
+        IsCM = Shared.IsChatMaster(info);
     }
 
     partial void OnCurrentMemberChanged(Member value)

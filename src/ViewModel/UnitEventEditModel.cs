@@ -76,7 +76,7 @@ public partial class UnitEventEditModel : BaseViewModel
     {
         this.jalsaLorService = jalsaLorService;
         this.MyInfo = info;
-        isCM = Shared.SetChatMaster(info);
+        isCM = Shared.IsChatMaster(info);
     }
 
     [ObservableProperty]
