@@ -252,17 +252,17 @@ public partial class UnitEventEditModel : BaseViewModel
             var doublePop = UnitEvent.EveId > 0;   // If we started with an existing event we have to double pop; if
             // we make a new one we don't.
 
-            var er = false;
+            var saved = false;
             if (UnitEvent.EveId > 0)
             {
-                er = await UnitEvent.Update();
+                saved = await UnitEvent.Update();
             }
             else
             {
-                er = await UnitEvent.Insert();
+                saved = await UnitEvent.Insert();
             }
 
-            if (!er)
+            if (!saved)
             {
                 await Shell.Current.DisplayAlert(AppResources.EventError, UnitEvent.ErrorMessage,
                     AppResources.OK);
@@ -620,9 +620,7 @@ public partial class UnitEventEditModel : BaseViewModel
 
     private async void BuildInitialNeedsDisplay()
     {
-        var unitEventNeedList = new List<UnitEventNeed>();
-
-        unitEventNeedList = await jalsaLorService.GetUnitEventNeeds(UnitEvent.EveId) ?? new List<UnitEventNeed>();
+        var unitEventNeedList = await jalsaLorService.GetUnitEventNeeds(UnitEvent.EveId) ?? new List<UnitEventNeed>();
 
         DisplayNeeds = new ObservableCollection<DisplayNeed>();
 
@@ -684,9 +682,7 @@ public partial class UnitEventEditModel : BaseViewModel
 
     private async void BuildInitialShiftsDisplay()
     {
-        var unitEventShiftList = new List<UnitEventShift>();
-
-        unitEventShiftList = await jalsaLorService.GetUnitEventShifts(UnitEvent.EveId) ?? new List<UnitEventShift>();
+        var unitEventShiftList = await jalsaLorService.GetUnitEventShifts(UnitEvent.EveId) ?? new List<UnitEventShift>();
 
         DisplayShifts = new ObservableCollection<DisplayShift>();
 
