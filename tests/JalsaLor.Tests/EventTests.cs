@@ -127,7 +127,7 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task AnRsvpIsSavedForOneselfAndForAChild()
         {
-            int eveId = await StoreEvent("Job5 Picnic", null);
+            int eveId = await StoreEvent("Picnic", null);
             (AppDriver app, UnitEventsViewModel calendar) = await StartOnCalendar(3, "token-bob");
             (EventPage page, UnitEventViewModel model) = Open(app, calendar, eveId);
 
@@ -147,7 +147,7 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task BringingANeedFreesTheOneChosenBefore()
         {
-            int eveId = await StoreEvent("Job5 Cookout", null, "Cooler", "Grill");
+            int eveId = await StoreEvent("Cookout", null, "Cooler", "Grill");
             (AppDriver app, UnitEventsViewModel calendar) = await StartOnCalendar(3, "token-bob");
             (EventPage page, UnitEventViewModel model) = Open(app, calendar, eveId);
 
@@ -161,7 +161,7 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task ANeedSomeoneElseTookSinceThePageOpenedIsNotTakenOver()
         {
-            int eveId = await StoreEvent("Job5 Canoe", null, "Canoe");
+            int eveId = await StoreEvent("Canoe Trip", null, "Canoe");
             Info carol = await _server.SignedIn(6, "token-carol");
             (AppDriver app, UnitEventsViewModel calendar) = await StartOnCalendar(3, "token-bob");
             (EventPage page, UnitEventViewModel model) = Open(app, calendar, eveId);
@@ -180,7 +180,7 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task ALockedEventPastItsCutoffRefusesTheChange()
         {
-            int eveId = await StoreEvent("Job5 Late", DateTime.UtcNow.AddDays(-1), "Lantern");
+            int eveId = await StoreEvent("Late", DateTime.UtcNow.AddDays(-1), "Lantern");
             (AppDriver app, UnitEventsViewModel calendar) = await StartOnCalendar(3, "token-bob");
             (EventPage page, UnitEventViewModel model) = Open(app, calendar, eveId);
 
@@ -203,7 +203,7 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task AChatMasterDeletesAnEventOnceConfirmed()
         {
-            int eveId = await StoreEvent("Job5 Cancelled", null);
+            int eveId = await StoreEvent("Cancelled", null);
             (AppDriver app, UnitEventsViewModel calendar) = await StartOnCalendar(2, "token-alice");
             (EventPage page, _) = Open(app, calendar, eveId);
 
@@ -223,12 +223,12 @@ namespace JalsaLor.Tests
         [Fact]
         public async Task ANotificationClickOpensItsEvent()
         {
-            int eveId = await StoreEvent("Job5 Reminder", null);
+            int eveId = await StoreEvent("Reminder", null);
             await Info.SetAppSecrets(Info.AppSecrets.AppStatusNormal, 2, new DateTime(2030, 1, 1), "token-alice");
             var app = new AppDriver(_server.Url);
             app.WaitForPage<ChatsPage>();
 
-            var notification = new Notification { Title = "JalsaLor", Body = "Job5 Reminder" };
+            var notification = new Notification { Title = "JalsaLor", Body = "Reminder" };
             notification.AdditionalData["UnitEvent"] = eveId.ToString();
             app.Do(() => OneSignal.Notifications.Receive(notification, true));
 
