@@ -7,7 +7,7 @@ namespace JalsaLor.Server
 {
     public partial class MobileApi
     {
-        private List<List<string>> Join(Constants.QueryJoins join, List<int> parms, List<(int, string)> pushes)
+        private List<List<string>> Join(Constants.QueryJoins join, List<int> parms)
         {
             int Parm(int index)
             {

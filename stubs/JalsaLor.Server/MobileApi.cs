@@ -72,7 +72,7 @@ namespace JalsaLor.Server
                 if (verb == "Query" && Enum.TryParse(names[0], out Constants.QueryJoins join) && Enum.IsDefined(join))
                 {
                     CheckIdentity(memId, token);
-                    return Join(join, values.Skip(1).Select(v => int.Parse(v)).ToList(), pushes);
+                    return Join(join, values.Skip(1).Select(v => int.Parse(v)).ToList());
                 }
                 throw new InvalidOperationException("Unknown table " + names[0]);
             }

@@ -201,7 +201,7 @@ namespace JalsaLor.Tests
         }
 
         [Fact]
-        public async Task ProfanityFilterRules()
+        public void ProfanityFilterRules()
         {
             Assert.Equal(string.Empty, ProfanityFilter.CheckMessage(null));
             Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("Hello, see you at the campout"));
@@ -213,7 +213,6 @@ namespace JalsaLor.Tests
             Assert.Equal("dick", ProfanityFilter.CheckMessage("don't be a dick"));
             Assert.Equal(string.Empty, ProfanityFilter.CheckMessage("the bastard file is damaged"));
             Assert.Equal("bastard", ProfanityFilter.CheckMessage("you bastard"));
-            await Task.CompletedTask;
         }
 
         [Fact]

@@ -1,5 +1,3 @@
-extern alias server;
-
 using JalsaLor.Maui.Model;
 using JalsaLor.Maui.Resources.Translations;
 using JalsaLor.Maui.View;

@@ -30,8 +30,7 @@ namespace Microsoft.Maui.Controls.Xaml
         public static Markup Parse(string text)
         {
             int i = 0;
-            var markup = Parse(text, ref i);
-            return markup;
+            return Parse(text, ref i);
         }
 
         // A named argument, else (for a main argument such as Binding's Path) the positional one
